@@ -1,0 +1,396 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+
+namespace ELSARO
+{
+    public class DataStream : Events.DataStreamEventControl
+    {
+        /// <summary>
+        /// Streams start in polling mode. The buffer list gets a back-reference to this stream, and
+        /// the base object shares the same native handle.
+        /// </summary>
+        internal DataStream(string streamid, Device pDevice, System.IntPtr pDataStream)
+            :base() 
+        {
+            EventMode = Events.EventMode.POLLING;
+            mDataStreamId = streamid;
+            mDevice = pDevice;
+            mpDataStream = pDataStream;
+            mBgapiBaseObj = mpDataStream;
+            myBufferList.mpDataStream = this;
+            mIsOpen = false;
+        }
+
+        /// <summary>
+        /// This form sets no id, device or buffer list back-reference, so Id, ToString and Parent
+        /// return null for such an instance.
+        /// </summary>
+        internal DataStream(System.IntPtr pDataStream)
+            :base() 
+        {
+            EventMode = Events.EventMode.POLLING;
+            mpDataStream = pDataStream;
+            mBgapiBaseObj = mpDataStream;
+            mIsOpen = false;
+        }
+        ~DataStream()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool isDisposing)
+        {
+            if (!isDisposed)
+            {
+                // The bitwise & evaluates both sides, so Close runs only for a live, open handle
+                // when isDisposing is true. The finalizer passes true, so this path also runs from
+                // the finalizer thread.
+                if ((mpDataStream != System.IntPtr.Zero && mIsOpen) & isDisposing)
+                {
+                    // Errors from Close are swallowed so that disposal, including from the
+                    // finalizer, always reaches the lines below and marks the object disposed.
+                    try
+                    {
+                        Close();
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                // Zeroing the handle makes GetNode, GetNodeTree and GetNodeList fail with -1002
+                // rather than pass a released handle to the native library.
+                mpDataStream = System.IntPtr.Zero;
+                isDisposed = true;
+            }
+        }
+
+        internal System.IntPtr getInternalPtr() { return mpDataStream; }
+
+        /// <summary>
+        /// Each call returns a new Node wrapper around the native node pointer. Unlike NodeTree and
+        /// NodeList, it is not cached.
+        /// </summary>
+        internal Node GetNode(string name)
+        {
+            System.IntPtr pNewNode = new System.IntPtr(0);
+            int retVal = 0;
+            if (mpDataStream == System.IntPtr.Zero)
+            {
+                // -1002 is the code reported when the native handle is zero, for example after
+                // disposal.
+                ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            retVal = ELSARO_DataStream_GetNode(mpDataStream, new StringBuilder(name), ref pNewNode);
+            if (retVal != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                // The message is taken from the library's last error, read right after the failed
+                // call.
+                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            return new Node(pNewNode);
+        }
+
+        internal NodeMap GetNodeTree()
+        {
+            System.IntPtr pNewNodeMap = new System.IntPtr(0);
+            int retVal = 0;
+            if (mpDataStream == System.IntPtr.Zero)
+            {
+                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            retVal = ELSARO_DataStream_GetNodeTree(mpDataStream, ref pNewNodeMap);
+            if (retVal != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            return new NodeMap(pNewNodeMap);
+        }
+
+        internal NodeMap GetNodeList()
+        {
+            System.IntPtr pNewNodeMap = new System.IntPtr(0);
+            int retVal = 0;
+            if (mpDataStream == System.IntPtr.Zero)
+            {
+                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            retVal = ELSARO_DataStream_GetNodeList(mpDataStream, ref pNewNodeMap);
+            if (retVal != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            return new NodeMap(pNewNodeMap);
+        }
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_Open(System.IntPtr pDataStream);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_Close(System.IntPtr pDataStream);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_GetNode(System.IntPtr pSream, StringBuilder name, ref System.IntPtr ppCurNode);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_GetNodeTree(System.IntPtr pSream, ref System.IntPtr ppNodeMap);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_GetNodeList(System.IntPtr pSream, ref System.IntPtr ppNodeMap);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_RegisterFeatureChangedEvent(System.IntPtr pStream, ref System.IntPtr pphEvent);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_UnregisterFeatureChangedEvent(System.IntPtr pStream);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_GetPayloadSize(System.IntPtr pStream, ref ulong pPayloadsize);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_GetIsGrabbing(System.IntPtr pStream, ref bool pIsGrabbing);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_GetDefinesPayloadSize(System.IntPtr pStream, ref bool pDefiniesPayloadSize);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_GetTLType(System.IntPtr pStream, StringBuilder pTLType, ref ulong piStringLength);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_StartAcquisition(System.IntPtr pStream, UInt64 iNumToAcquire);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_StartAcquisitionContinuous(System.IntPtr pStream);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_StopAcquisition(System.IntPtr pStream);
+
+        [DllImport("elsaro_genicam.dll")]
+        private static extern int ELSARO_DataStream_AbortAcquisition(System.IntPtr pStream);
+
+        public void Open()
+        {
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_Open(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            // mDataStream and mIsOpen are set only after the native open succeeds. A failed open
+            // throws and leaves the stream marked closed.
+            mDataStream = this;
+
+            mIsOpen = true;
+        }
+
+        public void Close()
+        {
+            // Order matters: acquisition is stopped before events are unregistered and buffers are
+            // discarded, so no image arrives into a buffer that is being removed.
+            try
+            {
+                // be sure that there are no incoming images pending
+                StopAcquisition();
+            }
+            catch (ELSARO.Exceptions.IException)
+            {
+                // no stream acqisition running 
+                // this is no error, executing the 
+                // close propecedure
+            }
+
+
+            try
+            {
+                // A new-buffer event is registered only in modes above POLLING, so in polling mode
+                // there is nothing to unregister.
+                if ((Events.EventMode.POLLING < EventMode))
+                {
+                    UnregisterNewBufferEvent();
+                }
+            }
+            catch (ELSARO.Exceptions.IException)
+            {
+                // no newbuffer event registered 
+                // this is no error, executin the 
+                // close propecedure
+            }
+
+            // Buffers are discarded and removed from the list before the native stream is closed.
+            // With an empty list this step is skipped.
+            if (myBufferList.Count > 0)
+            {
+                myBufferList.DiscardAllBuffers();
+                myBufferList.RemoveAll();
+            }
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_Close(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            // mIsOpen stays true if the native close fails, because the throw comes first.
+            mIsOpen = false;
+
+            // The cached node maps belong to this opened stream. Clearing them makes the next
+            // NodeTree or NodeList read fetch fresh maps after reopening.
+            mNodeList = null;
+            mNodeTree = null;
+        }
+
+        /// <summary>
+        /// Acquires iNumToAcquire images and then stops. The overload without an argument acquires
+        /// until stopped or aborted.
+        /// </summary>
+        public void StartAcquisition(UInt64 iNumToAcquire)
+        {
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_StartAcquisition(mpDataStream, iNumToAcquire)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+        }
+
+        public void StartAcquisition()
+        {
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_StartAcquisitionContinuous(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+        }
+
+        /// <summary>
+        /// Close calls this and ignores the IException it raises when no acquisition is running.
+        /// </summary>
+        public void StopAcquisition()
+        {
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_StopAcquisition(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+        }
+
+        public void AbortAcquisition()
+        {
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_AbortAcquisition(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+        }
+
+        internal ulong GetPayloadSize()
+        {
+            ulong LSize;
+            LSize = 0;
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_GetPayloadSize(mpDataStream, ref LSize)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            return LSize;
+        }
+
+        internal bool GetIsGrabbing()
+        {
+            bool lFlag;
+            lFlag = false;
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_GetIsGrabbing(mpDataStream, ref lFlag)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            return lFlag;
+        }
+
+        internal bool GetDefinesPayloadSize()
+        {
+            bool lFlag;
+            lFlag = false;
+            int hr = 0;
+            if ((hr = ELSARO_DataStream_GetDefinesPayloadSize(mpDataStream, ref lFlag)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            return lFlag;
+        }
+
+        internal string GetTLType()
+        {
+            ulong lSize = 0;
+            int hr = 0;
+            // Getting required memory size.
+            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, null, ref lSize)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            // lSize is narrowed to int for the capacity; the length comes from the native library.
+            StringBuilder pTLType = new StringBuilder((int)lSize);
+            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, pTLType, ref lSize)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            {
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+            }
+            return pTLType.ToString();
+        }
+
+        public override string ToString()
+        {
+            return mDataStreamId;
+        }
+
+        // properties:
+        // i.e. get function
+        public BufferList BufferList { get { return myBufferList; } }
+        public NodeMap NodeTree
+        {
+            // Created on first read and kept until Close clears it. The first read throws if the
+            // handle is zero.
+            get
+            {
+                if (mNodeTree == null)
+                {
+                    mNodeTree = GetNodeTree();
+                }
+                return mNodeTree;
+            }
+        }
+        public NodeMap NodeList
+        {
+            get
+            {
+                if (mNodeList == null)
+                {
+                    mNodeList = GetNodeList();
+                }
+                return mNodeList;
+            }
+        }
+        public string Id { get { return mDataStreamId; } }
+        /// <summary>
+        /// These properties ask the native library on every read and throw on a failed call. Only
+        /// IsOpen is read from a local field.
+        /// </summary>
+        public ulong PayloadSize { get { return GetPayloadSize(); } }
+        public bool IsGrabbing { get { return GetIsGrabbing(); } }
+        public string TLType { get { return GetTLType(); } }
+        public bool IsDefinedPayloadSize { get { return GetDefinesPayloadSize(); } }
+        /// <summary>
+        /// This reflects the last Open or Close made through this wrapper, not a native query.
+        /// </summary>
+        public bool IsOpen { get { return mIsOpen; } }
+        public Device Parent { get { return mDevice; } }
+
+        BufferList myBufferList = new BufferList();
+        NodeMap mNodeTree = null;
+        NodeMap mNodeList = null;
+        bool isDisposed = false;
+
+        string mDataStreamId;
+        Device mDevice;
+        /// <summary>
+        /// Zero means no native stream, either never set or released by Dispose.
+        /// </summary>
+        internal System.IntPtr mpDataStream = new System.IntPtr(0);
+    }
+}
