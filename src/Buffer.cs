@@ -15,139 +15,139 @@ namespace ELSARO
 	public class Buffer : Events.EventControl
 	{
 		#region BGAPIScriptsBinding
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_CreateBuffer(ref System.IntPtr pBuffer);
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_CreateBuffer(ref global::System.IntPtr pBuffer);
 
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_CreateBufferWithUserPtr(ref System.IntPtr pBuffer, System.IntPtr pUserObj);
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_CreateBufferWithUserPtr(ref global::System.IntPtr pBuffer, global::System.IntPtr pUserObj);
 
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_CreateBufferWithOptimizedSize(ref System.IntPtr pBuffer, System.IntPtr pUserObj);
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_CreateBufferWithOptimizedSize(ref global::System.IntPtr pBuffer, global::System.IntPtr pUserObj);
 
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_CreateBufferWithExternalMemory(ref System.IntPtr pBuffer, System.IntPtr pUserBuffer, UInt64 iSize, System.IntPtr pPrivate);
-
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_DeleteBuffer(System.IntPtr phBuffer, ref System.IntPtr ppUserObj);
-
-		#endregion
-
-		#region BGAPIScriptsBinding
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_DataStream_AnnounceBuffer(System.IntPtr pSream, System.IntPtr pBuffer);
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_CreateBufferWithExternalMemory(ref global::System.IntPtr pBuffer, global::System.IntPtr pUserBuffer, UInt64 iSize, global::System.IntPtr pPrivate);
 
 
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_DataStream_QueueBuffer(System.IntPtr pSream, System.IntPtr phBuffer);
-		#endregion
-
-		#region BGAPIScriptsBinding
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetNode(System.IntPtr pBuffer, StringBuilder name, ref System.IntPtr ppCurNode);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetNodeTree(System.IntPtr pBuffer, ref System.IntPtr ppNodeMap);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetNodeList(System.IntPtr pBuffer, ref System.IntPtr ppNodeMap);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetChunkNodeList(System.IntPtr pBuffer, ref System.IntPtr ppNodeMap);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetMemPtr(System.IntPtr phBuffer, ref System.IntPtr pBuffer);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetMemSize(System.IntPtr phBuffer, ref UInt64 pBufferSize);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetUserPtr(System.IntPtr phBuffer, ref System.IntPtr pUser);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetTimestamp(System.IntPtr phBuffer, ref UInt64 pTimestamp);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetHostTimestamp(System.IntPtr phBuffer, ref UInt64 pHostTimestamp);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetNewData(System.IntPtr phBuffer, ref bool pNewData);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetIsQueued(System.IntPtr phBuffer, ref bool pIsQueued);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetIsAcquiring(System.IntPtr phBuffer, ref bool pIsAcquiring);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetIsIncomplete(System.IntPtr phBuffer, ref bool pIsIncomplete);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetTLType(System.IntPtr phBuffer, StringBuilder pTLType, ref UInt64 piStringLength);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetSizeFilled(System.IntPtr phBuffer, ref UInt64 pSizeFilled);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetWidth(System.IntPtr phBuffer, ref UInt64 pWidth);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetHeight(System.IntPtr phBuffer, ref UInt64 pHeight);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetXOffset(System.IntPtr phBuffer, ref UInt64 pXOffset);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetYOffset(System.IntPtr phBuffer, ref UInt64 pYOffset);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetXPadding(System.IntPtr phBuffer, ref UInt64 pXPadding);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetYPadding(System.IntPtr phBuffer, ref UInt64 pYPadding);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetFrameID(System.IntPtr phBuffer, ref UInt64 pFrameID);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetImagePresent(System.IntPtr phBuffer, ref bool pImagePresent);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetImageOffset(System.IntPtr phBuffer, ref UInt64 pImageOffset);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetImageLength(System.IntPtr phBuffer, ref UInt64 pImageLength);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetPayloadType(System.IntPtr phBuffer, StringBuilder pPayloadType, ref UInt64 piStringLength);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetPixelFormat(System.IntPtr phBuffer, StringBuilder pPixelformat, ref UInt64 piStringLength);
-
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetDeliveredImageHeight(System.IntPtr phBuffer, ref UInt64 pDeliveredPayloadsize);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetDeliveredChunkPayloadSize(System.IntPtr phBuffer, ref UInt64 pDeliveredChunkPayloadsize);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetContainsChunk(System.IntPtr phBuffer, ref bool pContainsChunk);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetChunkLayoutID(System.IntPtr phBuffer, ref UInt64 pChunkLayoutID);
-
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_GetFileName(System.IntPtr phBuffer, StringBuilder pFileName, ref UInt64 piStringLength);
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_DeleteBuffer(global::System.IntPtr phBuffer, ref global::System.IntPtr ppUserObj);
 
 		#endregion
 
 		#region BGAPIScriptsBinding
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_RegisterFeatureChangedEvent(System.IntPtr pBuffer, ref System.IntPtr pphEvent);
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_DataStream_AnnounceBuffer(global::System.IntPtr pSream, global::System.IntPtr pBuffer);
 
-		[System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_Buffer_UnregisterFeatureChangedEvent(System.IntPtr pBuffer);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_DataStream_QueueBuffer(global::System.IntPtr pSream, global::System.IntPtr phBuffer);
+		#endregion
+
+		#region BGAPIScriptsBinding
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetNode(global::System.IntPtr pBuffer, StringBuilder name, ref global::System.IntPtr ppCurNode);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetNodeTree(global::System.IntPtr pBuffer, ref global::System.IntPtr ppNodeMap);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetNodeList(global::System.IntPtr pBuffer, ref global::System.IntPtr ppNodeMap);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetChunkNodeList(global::System.IntPtr pBuffer, ref global::System.IntPtr ppNodeMap);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetMemPtr(global::System.IntPtr phBuffer, ref global::System.IntPtr pBuffer);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetMemSize(global::System.IntPtr phBuffer, ref UInt64 pBufferSize);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetUserPtr(global::System.IntPtr phBuffer, ref global::System.IntPtr pUser);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetTimestamp(global::System.IntPtr phBuffer, ref UInt64 pTimestamp);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetHostTimestamp(global::System.IntPtr phBuffer, ref UInt64 pHostTimestamp);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetNewData(global::System.IntPtr phBuffer, ref bool pNewData);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetIsQueued(global::System.IntPtr phBuffer, ref bool pIsQueued);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetIsAcquiring(global::System.IntPtr phBuffer, ref bool pIsAcquiring);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetIsIncomplete(global::System.IntPtr phBuffer, ref bool pIsIncomplete);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetTLType(global::System.IntPtr phBuffer, StringBuilder pTLType, ref UInt64 piStringLength);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetSizeFilled(global::System.IntPtr phBuffer, ref UInt64 pSizeFilled);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetWidth(global::System.IntPtr phBuffer, ref UInt64 pWidth);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetHeight(global::System.IntPtr phBuffer, ref UInt64 pHeight);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetXOffset(global::System.IntPtr phBuffer, ref UInt64 pXOffset);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetYOffset(global::System.IntPtr phBuffer, ref UInt64 pYOffset);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetXPadding(global::System.IntPtr phBuffer, ref UInt64 pXPadding);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetYPadding(global::System.IntPtr phBuffer, ref UInt64 pYPadding);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetFrameID(global::System.IntPtr phBuffer, ref UInt64 pFrameID);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetImagePresent(global::System.IntPtr phBuffer, ref bool pImagePresent);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetImageOffset(global::System.IntPtr phBuffer, ref UInt64 pImageOffset);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetImageLength(global::System.IntPtr phBuffer, ref UInt64 pImageLength);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetPayloadType(global::System.IntPtr phBuffer, StringBuilder pPayloadType, ref UInt64 piStringLength);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetPixelFormat(global::System.IntPtr phBuffer, StringBuilder pPixelformat, ref UInt64 piStringLength);
+
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetDeliveredImageHeight(global::System.IntPtr phBuffer, ref UInt64 pDeliveredPayloadsize);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetDeliveredChunkPayloadSize(global::System.IntPtr phBuffer, ref UInt64 pDeliveredChunkPayloadsize);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetContainsChunk(global::System.IntPtr phBuffer, ref bool pContainsChunk);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetChunkLayoutID(global::System.IntPtr phBuffer, ref UInt64 pChunkLayoutID);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_GetFileName(global::System.IntPtr phBuffer, StringBuilder pFileName, ref UInt64 piStringLength);
+
+		#endregion
+
+		#region BGAPIScriptsBinding
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_RegisterFeatureChangedEvent(global::System.IntPtr pBuffer, ref global::System.IntPtr pphEvent);
+
+		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
+		private static extern int ELSARO_Buffer_UnregisterFeatureChangedEvent(global::System.IntPtr pBuffer);
 
 		#endregion
 
@@ -157,7 +157,7 @@ namespace ELSARO
 		private NodeMap mChunkNodeTree = null;
 		private object mUserObj = null;
 
-		internal System.IntPtr mpBuffer = new System.IntPtr(0);
+		internal global::System.IntPtr mpBuffer = new global::System.IntPtr(0);
 		/** internal used parent datastream instance that created the buffer**/
 		internal DataStream mpDataStream;
 
@@ -179,7 +179,7 @@ namespace ELSARO
 			if ((res = ELSARO_CreateBuffer(ref mpBuffer)) != 0)
 			{
 				//the constructor could not be built
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			mIsOpen = true;
 			// The id embeds the native handle value, so ids differ between live buffers. For
@@ -206,7 +206,7 @@ namespace ELSARO
 			if ((res = ELSARO_CreateBuffer(ref mpBuffer)) != 0)
 			{
 				//the constructor could not be built
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			mIsOpen = true;
 			mBufferId = "Buffer_" + mpBuffer.ToString();
@@ -235,11 +235,11 @@ namespace ELSARO
 			int res = 0;
 			// A zero pointer is passed as the native user pointer; the managed user object is kept
 			// only in mUserObj. The optimized_size argument is never read.
-			IntPtr buffer = new System.IntPtr(0);
+			IntPtr buffer = new global::System.IntPtr(0);
 			if ((res = ELSARO_CreateBufferWithOptimizedSize(ref mpBuffer, buffer)) != 0)
 			{
 				//the constructor could not be built
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			mIsOpen = true;
 			mBufferId = "Buffer_" + mpBuffer.ToString();
@@ -261,7 +261,7 @@ namespace ELSARO
 		/// <param name="pUserBuffer">Pointer to user defined buffer memory.</param>
 		/// <param name="iSize">Size of the buffer memory.</param>
 		/// <param name="UserObj">The user object to store</param>
-		public Buffer(System.IntPtr pUserBuffer, UInt64 iSize, object UserObj)
+		public Buffer(global::System.IntPtr pUserBuffer, UInt64 iSize, object UserObj)
 		{
 			mUserObj = UserObj;
 			mBufferId = "Buffer";					// default ID, if not set
@@ -269,11 +269,11 @@ namespace ELSARO
 			// As with the optimized-size constructor, the native private pointer is passed as zero
 			// and the user object stays on the managed side. The caller's memory must stay valid
 			// for as long as the native buffer uses it.
-			IntPtr buffer = new System.IntPtr(0);
+			IntPtr buffer = new global::System.IntPtr(0);
 			if ((res = ELSARO_CreateBufferWithExternalMemory(ref mpBuffer, pUserBuffer, iSize, buffer)) != 0)
 			{
 				//the constructor could not be built
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			mIsOpen = true;
 			mBufferId = "Buffer_" + mpBuffer.ToString();
@@ -293,10 +293,10 @@ namespace ELSARO
 			// through pUserObj, but the returned value is not used here; the managed user object
 			// lives in mUserObj. Any exception raised here is thrown on the finalizer thread.
 			int res = 0;
-			IntPtr pUserObj = new System.IntPtr(0);
+			IntPtr pUserObj = new global::System.IntPtr(0);
 			if ((res = ELSARO_DeleteBuffer(mpBuffer, ref pUserObj)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
 			}
 			// This runs only after a successful delete, because a failed delete throws first.
@@ -316,7 +316,7 @@ namespace ELSARO
 			// throws a NullReferenceException before reaching native code.
 			if ((res = ELSARO_DataStream_QueueBuffer(mpDataStream.getInternalPtr(), mpBuffer)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 		}
 
@@ -416,7 +416,7 @@ namespace ELSARO
 		/// <summary>
 		/// <para>Alias for GetBufferMemPtr</para>
 		/// </summary>
-		public System.IntPtr MemPtr
+		public global::System.IntPtr MemPtr
 		{
 			get
 			{
@@ -765,7 +765,7 @@ namespace ELSARO
 		/// </summary>
 		internal void AnnounceBuffer(string buf_id)
 		{
-			IntPtr pUser = new System.IntPtr(0);
+			IntPtr pUser = new global::System.IntPtr(0);
 			int res = 0;
 
 			// A missing parent stream is treated as a failure. In that case the short-circuit
@@ -773,7 +773,7 @@ namespace ELSARO
 			// code.
 			if ((mpDataStream == null) || ((res = ELSARO_DataStream_AnnounceBuffer(mpDataStream.getInternalPtr(), mpBuffer)) != 0))
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			// An empty id keeps the current id, which is "Buffer_" plus the handle. Passing null
 			// here would throw on .Length.
@@ -793,14 +793,14 @@ namespace ELSARO
 		/// </summary>
 		internal Node GetNode(string name)
 		{
-			IntPtr node = new System.IntPtr(0);
+			IntPtr node = new global::System.IntPtr(0);
 			int res = 0;
 
 			// A zero handle means no native buffer exists, so the call fails early with -1002
 			// instead of passing a null handle to native code.
-			if (mpBuffer == System.IntPtr.Zero)
+			if (mpBuffer == global::System.IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not valid", System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
 			}
 
@@ -809,7 +809,7 @@ namespace ELSARO
 			// length.
 			if ((res = ELSARO_Buffer_GetNode(mpBuffer, new StringBuilder(name), ref node)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return new Node(node);
 		}
@@ -819,18 +819,18 @@ namespace ELSARO
 		/// </summary>
 		internal NodeMap GetNodeTree()
 		{
-			IntPtr pNodeMap = new System.IntPtr(0);
+			IntPtr pNodeMap = new global::System.IntPtr(0);
 
 			int res = 0;
 
-			if (mpBuffer == System.IntPtr.Zero)
+			if (mpBuffer == global::System.IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not valid", System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 
 			if ((res = ELSARO_Buffer_GetNodeTree(mpBuffer, ref pNodeMap)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return new NodeMap(pNodeMap);
 		}
@@ -840,18 +840,18 @@ namespace ELSARO
 		/// </summary>
 		internal NodeMap GetNodeList()
 		{
-			IntPtr pNodeMap = new System.IntPtr(0);
+			IntPtr pNodeMap = new global::System.IntPtr(0);
 
 			int res = 0;
 
-			if (mpBuffer == System.IntPtr.Zero)
+			if (mpBuffer == global::System.IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not valid", System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 
 			if ((res = ELSARO_Buffer_GetNodeList(mpBuffer, ref pNodeMap)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return new NodeMap(pNodeMap);
 		}
@@ -862,7 +862,7 @@ namespace ELSARO
 		/// </summary>
 		internal NodeMap GetChunkNodeList()
 		{
-			IntPtr pNodeMap = new System.IntPtr(0);
+			IntPtr pNodeMap = new global::System.IntPtr(0);
 
 			int res = 0;
 
@@ -870,7 +870,7 @@ namespace ELSARO
 			// native call.
 			if ((res = ELSARO_Buffer_GetChunkNodeList(mpBuffer, ref pNodeMap)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return new NodeMap(pNodeMap);
 		}
@@ -879,14 +879,14 @@ namespace ELSARO
 		/// <summary>
 		/// Alias for ELSARO_Buffer_GetMemPtr
 		/// </summary>
-		internal System.IntPtr GetBufferMemPtr()
+		internal global::System.IntPtr GetBufferMemPtr()
 		{
-			IntPtr pBuffer = new System.IntPtr(0);
+			IntPtr pBuffer = new global::System.IntPtr(0);
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetMemPtr(mpBuffer, ref pBuffer)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pBuffer;
 		}
@@ -902,7 +902,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetMemSize(mpBuffer, ref pBufferSize)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pBufferSize;
 		}
@@ -913,12 +913,12 @@ namespace ELSARO
 		/// </summary>
 		internal object GetBufferUserObject()
 		{
-			IntPtr pUser = new System.IntPtr(0);
+			IntPtr pUser = new global::System.IntPtr(0);
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetUserPtr(mpBuffer, ref pUser)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			// This returns the raw pointer boxed as an object, not the managed object passed to
 			// the constructor; UserObject returns the managed one.
@@ -936,7 +936,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetTimestamp(mpBuffer, ref pTimestamp)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pTimestamp;
 		}
@@ -952,7 +952,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetHostTimestamp(mpBuffer, ref pHostTimestamp)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pHostTimestamp;
 		}
@@ -968,7 +968,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetNewData(mpBuffer, ref pNewData)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pNewData;
 		}
@@ -984,7 +984,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetIsQueued(mpBuffer, ref pIsQueued)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pIsQueued;
 		}
@@ -1000,7 +1000,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetIsAcquiring(mpBuffer, ref pIsAcquiring)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pIsAcquiring;
 		}
@@ -1016,7 +1016,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetIsIncomplete(mpBuffer, ref pIsIncomplete)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pIsIncomplete;
 		}
@@ -1036,14 +1036,14 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetTLType(mpBuffer, null, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			// The cast narrows a UInt64 length to int; lengths above int.MaxValue would wrap, so
 			// this relies on the native string lengths staying small.
 			StringBuilder pTLType = new StringBuilder((int)length);
 			if ((res = ELSARO_Buffer_GetTLType(mpBuffer, pTLType, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pTLType.ToString();
 		}
@@ -1059,7 +1059,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetSizeFilled(mpBuffer, ref pSizeFilled)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pSizeFilled;
 		}
@@ -1075,7 +1075,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetWidth(mpBuffer, ref pWidth)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pWidth;
 		}
@@ -1091,7 +1091,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetHeight(mpBuffer, ref pHeight)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pHeight;
 		}
@@ -1107,7 +1107,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetXOffset(mpBuffer, ref pXOffset)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pXOffset;
 		}
@@ -1123,7 +1123,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetYOffset(mpBuffer, ref pYOffset)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pYOffset;
 		}
@@ -1139,7 +1139,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetXPadding(mpBuffer, ref pXPadding)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pXPadding;
 		}
@@ -1155,7 +1155,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetYPadding(mpBuffer, ref pYPadding)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pYPadding;
 		}
@@ -1171,7 +1171,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetFrameID(mpBuffer, ref pFrameID)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pFrameID;
 		}
@@ -1187,7 +1187,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetImagePresent(mpBuffer, ref pImagePresent)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pImagePresent;
 		}
@@ -1203,7 +1203,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetImageOffset(mpBuffer, ref pImageOffset)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pImageOffset;
 		}
@@ -1219,7 +1219,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetImageLength(mpBuffer, ref pImageLength)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pImageLength;
 		}
@@ -1236,13 +1236,13 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetPayloadType(mpBuffer, null, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 
 			StringBuilder pPayloadType = new StringBuilder((int)length);
 			if ((res = ELSARO_Buffer_GetPayloadType(mpBuffer, pPayloadType, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pPayloadType.ToString();
 		}
@@ -1258,12 +1258,12 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetPixelFormat(mpBuffer, null, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			StringBuilder pPixelFormat = new StringBuilder((int)length);
 			if ((res = ELSARO_Buffer_GetPixelFormat(mpBuffer, pPixelFormat, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pPixelFormat.ToString();
 		}
@@ -1279,7 +1279,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetDeliveredImageHeight(mpBuffer, ref pDeliveredImageHeight)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pDeliveredImageHeight;
 		}
@@ -1295,7 +1295,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetDeliveredChunkPayloadSize(mpBuffer, ref pDeliveredChunkPayloadsize)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pDeliveredChunkPayloadsize;
 		}
@@ -1311,7 +1311,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetContainsChunk(mpBuffer, ref pContainsChunk)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pContainsChunk;
 		}
@@ -1327,7 +1327,7 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetChunkLayoutID(mpBuffer, ref pChunkLayoutID)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			return pChunkLayoutID;
 		}
@@ -1343,12 +1343,12 @@ namespace ELSARO
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetFileName(mpBuffer, null, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 			StringBuilder pFileName = new StringBuilder((int)length);
 			if ((res = ELSARO_Buffer_GetFileName(mpBuffer, pFileName, ref length)) != 0)
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 
 			return pFileName.ToString();

@@ -110,7 +110,7 @@ namespace ELSARO
                     buffer = new KeyValuePair<string, Buffer>(id, tmp);
                 }
             }
-            catch (System.ArgumentNullException)
+            catch (global::System.ArgumentNullException)
             {
                 ThrowBGAPI2Exception.start((int)ELSARO.Result.INVALID_PARAMETER, "Null value was passed", "BufferList.find");
             }

@@ -10,7 +10,7 @@ namespace ELSARO
         /// Streams start in polling mode. The buffer list gets a back-reference to this stream, and
         /// the base object shares the same native handle.
         /// </summary>
-        internal DataStream(string streamid, Device pDevice, System.IntPtr pDataStream)
+        internal DataStream(string streamid, Device pDevice, global::System.IntPtr pDataStream)
             :base() 
         {
             EventMode = Events.EventMode.POLLING;
@@ -26,7 +26,7 @@ namespace ELSARO
         /// This form sets no id, device or buffer list back-reference, so Id, ToString and Parent
         /// return null for such an instance.
         /// </summary>
-        internal DataStream(System.IntPtr pDataStream)
+        internal DataStream(global::System.IntPtr pDataStream)
             :base() 
         {
             EventMode = Events.EventMode.POLLING;
@@ -46,7 +46,7 @@ namespace ELSARO
                 // The bitwise & evaluates both sides, so Close runs only for a live, open handle
                 // when isDisposing is true. The finalizer passes true, so this path also runs from
                 // the finalizer thread.
-                if ((mpDataStream != System.IntPtr.Zero && mIsOpen) & isDisposing)
+                if ((mpDataStream != global::System.IntPtr.Zero && mIsOpen) & isDisposing)
                 {
                     // Errors from Close are swallowed so that disposal, including from the
                     // finalizer, always reaches the lines below and marks the object disposed.
@@ -61,12 +61,12 @@ namespace ELSARO
 
                 // Zeroing the handle makes GetNode, GetNodeTree and GetNodeList fail with -1002
                 // rather than pass a released handle to the native library.
-                mpDataStream = System.IntPtr.Zero;
+                mpDataStream = global::System.IntPtr.Zero;
                 isDisposed = true;
             }
         }
 
-        internal System.IntPtr getInternalPtr() { return mpDataStream; }
+        internal global::System.IntPtr getInternalPtr() { return mpDataStream; }
 
         /// <summary>
         /// Each call returns a new Node wrapper around the native node pointer. Unlike NodeTree and
@@ -74,107 +74,107 @@ namespace ELSARO
         /// </summary>
         internal Node GetNode(string name)
         {
-            System.IntPtr pNewNode = new System.IntPtr(0);
+            global::System.IntPtr pNewNode = new global::System.IntPtr(0);
             int retVal = 0;
-            if (mpDataStream == System.IntPtr.Zero)
+            if (mpDataStream == global::System.IntPtr.Zero)
             {
                 // -1002 is the code reported when the native handle is zero, for example after
                 // disposal.
-                ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             retVal = ELSARO_DataStream_GetNode(mpDataStream, new StringBuilder(name), ref pNewNode);
-            if (retVal != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if (retVal != (int)Result.SUCCESS)
             {
                 // The message is taken from the library's last error, read right after the failed
                 // call.
-                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return new Node(pNewNode);
         }
 
         internal NodeMap GetNodeTree()
         {
-            System.IntPtr pNewNodeMap = new System.IntPtr(0);
+            global::System.IntPtr pNewNodeMap = new global::System.IntPtr(0);
             int retVal = 0;
-            if (mpDataStream == System.IntPtr.Zero)
+            if (mpDataStream == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             retVal = ELSARO_DataStream_GetNodeTree(mpDataStream, ref pNewNodeMap);
-            if (retVal != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if (retVal != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return new NodeMap(pNewNodeMap);
         }
 
         internal NodeMap GetNodeList()
         {
-            System.IntPtr pNewNodeMap = new System.IntPtr(0);
+            global::System.IntPtr pNewNodeMap = new global::System.IntPtr(0);
             int retVal = 0;
-            if (mpDataStream == System.IntPtr.Zero)
+            if (mpDataStream == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             retVal = ELSARO_DataStream_GetNodeList(mpDataStream, ref pNewNodeMap);
-            if (retVal != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if (retVal != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return new NodeMap(pNewNodeMap);
         }
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_Open(System.IntPtr pDataStream);
+        private static extern int ELSARO_DataStream_Open(global::System.IntPtr pDataStream);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_Close(System.IntPtr pDataStream);
+        private static extern int ELSARO_DataStream_Close(global::System.IntPtr pDataStream);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetNode(System.IntPtr pSream, StringBuilder name, ref System.IntPtr ppCurNode);
+        private static extern int ELSARO_DataStream_GetNode(global::System.IntPtr pSream, StringBuilder name, ref global::System.IntPtr ppCurNode);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetNodeTree(System.IntPtr pSream, ref System.IntPtr ppNodeMap);
+        private static extern int ELSARO_DataStream_GetNodeTree(global::System.IntPtr pSream, ref global::System.IntPtr ppNodeMap);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetNodeList(System.IntPtr pSream, ref System.IntPtr ppNodeMap);
+        private static extern int ELSARO_DataStream_GetNodeList(global::System.IntPtr pSream, ref global::System.IntPtr ppNodeMap);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_RegisterFeatureChangedEvent(System.IntPtr pStream, ref System.IntPtr pphEvent);
+        private static extern int ELSARO_DataStream_RegisterFeatureChangedEvent(global::System.IntPtr pStream, ref global::System.IntPtr pphEvent);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_UnregisterFeatureChangedEvent(System.IntPtr pStream);
+        private static extern int ELSARO_DataStream_UnregisterFeatureChangedEvent(global::System.IntPtr pStream);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetPayloadSize(System.IntPtr pStream, ref ulong pPayloadsize);
+        private static extern int ELSARO_DataStream_GetPayloadSize(global::System.IntPtr pStream, ref ulong pPayloadsize);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetIsGrabbing(System.IntPtr pStream, ref bool pIsGrabbing);
+        private static extern int ELSARO_DataStream_GetIsGrabbing(global::System.IntPtr pStream, ref bool pIsGrabbing);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetDefinesPayloadSize(System.IntPtr pStream, ref bool pDefiniesPayloadSize);
+        private static extern int ELSARO_DataStream_GetDefinesPayloadSize(global::System.IntPtr pStream, ref bool pDefiniesPayloadSize);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetTLType(System.IntPtr pStream, StringBuilder pTLType, ref ulong piStringLength);
+        private static extern int ELSARO_DataStream_GetTLType(global::System.IntPtr pStream, StringBuilder pTLType, ref ulong piStringLength);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_StartAcquisition(System.IntPtr pStream, UInt64 iNumToAcquire);
+        private static extern int ELSARO_DataStream_StartAcquisition(global::System.IntPtr pStream, UInt64 iNumToAcquire);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_StartAcquisitionContinuous(System.IntPtr pStream);
+        private static extern int ELSARO_DataStream_StartAcquisitionContinuous(global::System.IntPtr pStream);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_StopAcquisition(System.IntPtr pStream);
+        private static extern int ELSARO_DataStream_StopAcquisition(global::System.IntPtr pStream);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_AbortAcquisition(System.IntPtr pStream);
+        private static extern int ELSARO_DataStream_AbortAcquisition(global::System.IntPtr pStream);
 
         public void Open()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_Open(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_Open(mpDataStream)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             // mDataStream and mIsOpen are set only after the native open succeeds. A failed open
             // throws and leaves the stream marked closed.
@@ -224,9 +224,9 @@ namespace ELSARO
                 myBufferList.RemoveAll();
             }
             int hr = 0;
-            if ((hr = ELSARO_DataStream_Close(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_Close(mpDataStream)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             // mIsOpen stays true if the native close fails, because the throw comes first.
             mIsOpen = false;
@@ -244,18 +244,18 @@ namespace ELSARO
         public void StartAcquisition(UInt64 iNumToAcquire)
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_StartAcquisition(mpDataStream, iNumToAcquire)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_StartAcquisition(mpDataStream, iNumToAcquire)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
         }
 
         public void StartAcquisition()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_StartAcquisitionContinuous(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_StartAcquisitionContinuous(mpDataStream)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
         }
 
@@ -265,18 +265,18 @@ namespace ELSARO
         public void StopAcquisition()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_StopAcquisition(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_StopAcquisition(mpDataStream)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
         }
 
         public void AbortAcquisition()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_AbortAcquisition(mpDataStream)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_AbortAcquisition(mpDataStream)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
         }
 
@@ -285,9 +285,9 @@ namespace ELSARO
             ulong LSize;
             LSize = 0;
             int hr = 0;
-            if ((hr = ELSARO_DataStream_GetPayloadSize(mpDataStream, ref LSize)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_GetPayloadSize(mpDataStream, ref LSize)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return LSize;
         }
@@ -297,9 +297,9 @@ namespace ELSARO
             bool lFlag;
             lFlag = false;
             int hr = 0;
-            if ((hr = ELSARO_DataStream_GetIsGrabbing(mpDataStream, ref lFlag)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_GetIsGrabbing(mpDataStream, ref lFlag)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return lFlag;
         }
@@ -309,9 +309,9 @@ namespace ELSARO
             bool lFlag;
             lFlag = false;
             int hr = 0;
-            if ((hr = ELSARO_DataStream_GetDefinesPayloadSize(mpDataStream, ref lFlag)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_GetDefinesPayloadSize(mpDataStream, ref lFlag)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return lFlag;
         }
@@ -321,15 +321,15 @@ namespace ELSARO
             ulong lSize = 0;
             int hr = 0;
             // Getting required memory size.
-            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, null, ref lSize)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, null, ref lSize)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             // lSize is narrowed to int for the capacity; the length comes from the native library.
             StringBuilder pTLType = new StringBuilder((int)lSize);
-            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, pTLType, ref lSize)) != (int)CallReturn.ELSARO_RETURNVALUE_OK)
+            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, pTLType, ref lSize)) != (int)Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return pTLType.ToString();
         }
@@ -391,6 +391,6 @@ namespace ELSARO
         /// <summary>
         /// Zero means no native stream, either never set or released by Dispose.
         /// </summary>
-        internal System.IntPtr mpDataStream = new System.IntPtr(0);
+        internal global::System.IntPtr mpDataStream = new global::System.IntPtr(0);
     }
 }

@@ -402,35 +402,35 @@ namespace ELSARO
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_Close")]
         private static extern int ELSARO_Device_Close(IntPtr pDevice);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetNode")]
-        private static extern int ELSARO_Device_GetNode(IntPtr pDevice, System.Text.StringBuilder name, ref IntPtr ppCurNode);
+        private static extern int ELSARO_Device_GetNode(IntPtr pDevice, global::System.Text.StringBuilder name, ref IntPtr ppCurNode);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetNodeTree")]
         private static extern int ELSARO_Device_GetNodeTree(IntPtr pDevice, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetNodeList")]
         private static extern int ELSARO_Device_GetNodeList(IntPtr pDevice, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetRemoteNode")]
-        private static extern int ELSARO_Device_GetRemoteNode(IntPtr pDevice, System.Text.StringBuilder name, ref IntPtr ppCurNode);
+        private static extern int ELSARO_Device_GetRemoteNode(IntPtr pDevice, global::System.Text.StringBuilder name, ref IntPtr ppCurNode);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetRemoteNodeTree")]
         private static extern int ELSARO_Device_GetRemoteNodeTree(IntPtr pDevice, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetRemoteNodeList")]
         private static extern int ELSARO_Device_GetRemoteNodeList(IntPtr pDevice, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetRemoteConfigurationFile")]
-        private static extern int ELSARO_Device_GetRemoteConfigurationFile(IntPtr pDevice, System.Text.StringBuilder pConfigFile, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetRemoteConfigurationFile(IntPtr pDevice, global::System.Text.StringBuilder pConfigFile, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_SetRemoteConfigurationFile")]
-        private static extern int ELSARO_Device_SetRemoteConfigurationFile(IntPtr pDevice, System.Text.StringBuilder pConfigFile);
+        private static extern int ELSARO_Device_SetRemoteConfigurationFile(IntPtr pDevice, global::System.Text.StringBuilder pConfigFile);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetNumDataStreams")]
         private static extern int ELSARO_Device_GetNumDataStreams(IntPtr pDevice, ref uint piNumDataStreams);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetVendor")]
-        private static extern int ELSARO_Device_GetVendor(IntPtr pDevice, System.Text.StringBuilder pVendor, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetVendor(IntPtr pDevice, global::System.Text.StringBuilder pVendor, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetModel")]
-        private static extern int ELSARO_Device_GetModel(IntPtr pDevice, System.Text.StringBuilder pModel, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetModel(IntPtr pDevice, global::System.Text.StringBuilder pModel, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetSerialNumber")]
-        private static extern int ELSARO_Device_GetSerialNumber(IntPtr pDevice, System.Text.StringBuilder pSerialNumber, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetSerialNumber(IntPtr pDevice, global::System.Text.StringBuilder pSerialNumber, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetTLType")]
-        private static extern int ELSARO_Device_GetTLType(IntPtr pDevice, System.Text.StringBuilder pTLType, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetTLType(IntPtr pDevice, global::System.Text.StringBuilder pTLType, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetDisplayName")]
-        private static extern int ELSARO_Device_GetDisplayName(IntPtr pDevice, System.Text.StringBuilder pDisplayname, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetDisplayName(IntPtr pDevice, global::System.Text.StringBuilder pDisplayname, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetAccessStatus")]
-        private static extern int ELSARO_Device_GetAccessStatus(IntPtr pDevice, System.Text.StringBuilder pAccessStatus, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetAccessStatus(IntPtr pDevice, global::System.Text.StringBuilder pAccessStatus, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_IsOpen")]
         private static extern int ELSARO_Device_IsOpen(IntPtr pDevice, ref bool bIsOpen);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_StartStacking")]
@@ -444,19 +444,19 @@ namespace ELSARO
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_IsUpdateModeActive")]
         private static extern int ELSARO_Device_IsUpdateModeActive(IntPtr pDevice, ref bool pIsActive);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_SetUpdateMode")]
-        private static extern int ELSARO_Device_SetUpdateMode(IntPtr pDevice, bool bUpdateMode, System.Text.StringBuilder sCustomKey);
+        private static extern int ELSARO_Device_SetUpdateMode(IntPtr pDevice, bool bUpdateMode, global::System.Text.StringBuilder sCustomKey);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetUpdateNodeTree")]
         private static extern int ELSARO_Device_GetUpdateNodeTree(IntPtr pDevice, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetUpdateNodeList")]
         private static extern int ELSARO_Device_GetUpdateNodeList(IntPtr pDevice, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_GetUpdateConfigurationFile")]
-        private static extern int ELSARO_Device_GetUpdateConfigurationFile(IntPtr pDevice, System.Text.StringBuilder pConfigFile, ref ulong piStringLength);
+        private static extern int ELSARO_Device_GetUpdateConfigurationFile(IntPtr pDevice, global::System.Text.StringBuilder pConfigFile, ref ulong piStringLength);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_WriteMemory")]
         private static extern int ELSARO_Device_WriteMemory(IntPtr pDevice, ulong address, ulong length, IntPtr buffer);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_ReadMemory")]
         private static extern int ELSARO_Device_ReadMemory(IntPtr pDevice, ulong address, ulong length, IntPtr buffer);
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_SetSerialPort")]
-        private static extern int ELSARO_Device_SetSerialPort(IntPtr pDevice, System.Text.StringBuilder uartname, System.Text.StringBuilder comportname);
+        private static extern int ELSARO_Device_SetSerialPort(IntPtr pDevice, global::System.Text.StringBuilder uartname, global::System.Text.StringBuilder comportname);
 
 		~Device() { Dispose(true); }
          /// <summary>
@@ -472,7 +472,7 @@ namespace ELSARO
             // exception leaves the method first, so the flag never claims an open that failed.
             if ((bgapi2Return = ELSARO_Device_Open(mpDevice))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             mIsOpen = true;
         }
@@ -494,7 +494,7 @@ namespace ELSARO
             // succeeded.
             if((bgapi2Return = ELSARO_Device_OpenExclusive(mpDevice))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             mIsOpen = true;
         }
@@ -516,7 +516,7 @@ namespace ELSARO
             // succeeded.
             if((bgapi2Return = ELSARO_Device_OpenReadOnly(mpDevice))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             mIsOpen = true;
         }
@@ -559,7 +559,7 @@ namespace ELSARO
             // afterwards.
             if((bgapi2Return = ELSARO_Device_Close(mpDevice))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             // reset the assiociated node pointers
             mNodeList = null;
@@ -612,7 +612,7 @@ namespace ELSARO
             int bgapi2Return=0;
             if((bgapi2Return = ELSARO_Device_StartStacking(mpDevice, bReplaceMode))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }
         
@@ -626,7 +626,7 @@ namespace ELSARO
             int bgapi2Return=0;
             if((bgapi2Return = ELSARO_Device_WriteStack(mpDevice))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }
         
@@ -639,7 +639,7 @@ namespace ELSARO
             int bgapi2Return=0;            
             if((bgapi2Return = ELSARO_Device_CancelStack(mpDevice))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }
         
@@ -652,9 +652,9 @@ namespace ELSARO
             int bgapi2Return=0;            
             // The key is wrapped in a new StringBuilder and handed to the native call. The same
             // native call switches update mode on or off according to bEnable.
-            if((bgapi2Return = ELSARO_Device_SetUpdateMode(mpDevice, bEnable, new System.Text.StringBuilder(sCustomKey)))!=0)
+            if((bgapi2Return = ELSARO_Device_SetUpdateMode(mpDevice, bEnable, new global::System.Text.StringBuilder(sCustomKey)))!=0)
             {
-               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+               ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }
         
@@ -682,7 +682,7 @@ namespace ELSARO
             Marshal.FreeHGlobal(buffer);
             if (result != 0)
             {
-                ThrowBGAPI2Exception.start(result, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(result, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             } 
         }
         
@@ -702,16 +702,16 @@ namespace ELSARO
             Marshal.FreeHGlobal(buffer);
             if (result != 0)
             {
-                ThrowBGAPI2Exception.start(result, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(result, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             } 
         }
         
         public void SetSerialPort(string uartname, string comportname)
         {
             int bgapi2Return = 0;
-            if ((bgapi2Return = ELSARO_Device_SetSerialPort(mpDevice, new System.Text.StringBuilder(uartname), new System.Text.StringBuilder(comportname))) != 0)
+            if ((bgapi2Return = ELSARO_Device_SetSerialPort(mpDevice, new global::System.Text.StringBuilder(uartname), new global::System.Text.StringBuilder(comportname))) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }
         
@@ -912,9 +912,9 @@ namespace ELSARO
 				int bgapi2Return = 0;
 				// When the handle is zero, for example after Dispose, the native call is skipped
 				// and false is returned without throwing.
-				if (mpDevice != System.IntPtr.Zero && (bgapi2Return = ELSARO_Device_IsOpen(mpDevice, ref bIsOpen))!=0)
+				if (mpDevice != global::System.IntPtr.Zero && (bgapi2Return = ELSARO_Device_IsOpen(mpDevice, ref bIsOpen))!=0)
 				{
-					ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+					ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 				}
                 return bIsOpen;
             }
@@ -930,9 +930,9 @@ namespace ELSARO
                 bool bIsAvailable = false;
 				int bgapi2Return = 0;
 				// With a zero handle this reports false without asking the device.
-				if (mpDevice != System.IntPtr.Zero && (bgapi2Return = ELSARO_Device_IsUpdateModeAvailable(mpDevice, ref bIsAvailable))!=0)
+				if (mpDevice != global::System.IntPtr.Zero && (bgapi2Return = ELSARO_Device_IsUpdateModeAvailable(mpDevice, ref bIsAvailable))!=0)
 				{
-					ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+					ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 				}
                 return bIsAvailable;
             }
@@ -948,9 +948,9 @@ namespace ELSARO
                 bool bIsActive = false;
 				int bgapi2Return = 0;
 				// With a zero handle this reports false without asking the device.
-				if (mpDevice != System.IntPtr.Zero && (bgapi2Return = ELSARO_Device_IsUpdateModeActive(mpDevice, ref bIsActive))!=0)
+				if (mpDevice != global::System.IntPtr.Zero && (bgapi2Return = ELSARO_Device_IsUpdateModeActive(mpDevice, ref bIsActive))!=0)
 				{
-					ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+					ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 				}
                 return bIsActive;
             }
@@ -1025,7 +1025,7 @@ namespace ELSARO
         /// A zero handle means the device was never given a handle or has been disposed; GetNode,
         /// the tree and list getters and the Is... properties check for it.
         /// </summary>
-        internal IntPtr mpDevice = new System.IntPtr(0);
+        internal IntPtr mpDevice = new global::System.IntPtr(0);
 
         /// <summary>
         /// This constructor registers the device with its interface, links the data stream list
@@ -1067,7 +1067,7 @@ namespace ELSARO
         {
             if (!isDisposed)
             {
-                if (mpDevice != System.IntPtr.Zero && mIsOpen && isDisposing)
+                if (mpDevice != global::System.IntPtr.Zero && mIsOpen && isDisposing)
                 {
                     try
                     {
@@ -1078,92 +1078,92 @@ namespace ELSARO
                 }
                 // The handle is zeroed even when Close was skipped or failed. After this point the
                 // handle checks in GetNode and the Is... properties find it empty.
-                mpDevice = System.IntPtr.Zero;
+                mpDevice = global::System.IntPtr.Zero;
                 isDisposed = true;
             }
         }
 
         internal Node GetNode(string name)
         {
-            IntPtr mpNodePtr = new System.IntPtr(0);
+            IntPtr mpNodePtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
             // A zero handle is caught here before the native call and reported with code -1002 and
             // a message that names the requested node.
-            if (mpDevice == System.IntPtr.Zero)
+            if (mpDevice == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened.", System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened.", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             // The name is passed to the native call as a StringBuilder. The returned pointer is
             // wrapped in a new Node object on every call and is not cached.
-            if ((bgapi2Return = ELSARO_Device_GetNode(mpDevice, new System.Text.StringBuilder(name), ref mpNodePtr)) != 0)
+            if ((bgapi2Return = ELSARO_Device_GetNode(mpDevice, new global::System.Text.StringBuilder(name), ref mpNodePtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new Node(mpNodePtr);
         }
 
         internal NodeMap GetNodeTree()
         {
-            IntPtr mpNodeMapPtr = new System.IntPtr(0);
+            IntPtr mpNodeMapPtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
             // The tree and list getters check for a zero handle with code -1002 in the same way.
             // The remote and update getters below make no such check and pass the handle through
             // as it is.
-            if (mpDevice == System.IntPtr.Zero)
+            if (mpDevice == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             if ((bgapi2Return = ELSARO_Device_GetNodeTree(mpDevice, ref mpNodeMapPtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new NodeMap(mpNodeMapPtr);
         }
 
         internal NodeMap GetNodeList()
         {
-            IntPtr mpNodeMapPtr = new System.IntPtr(0);
+            IntPtr mpNodeMapPtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
-            if (mpDevice == System.IntPtr.Zero)
+            if (mpDevice == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             if ((bgapi2Return = ELSARO_Device_GetNodeList(mpDevice, ref mpNodeMapPtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new NodeMap(mpNodeMapPtr);
         }
 
         internal Node GetRemoteNode(string name)
         {
-            IntPtr mpNodePtr = new System.IntPtr(0);
+            IntPtr mpNodePtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
-            if ((bgapi2Return = ELSARO_Device_GetRemoteNode(mpDevice, new System.Text.StringBuilder(name), ref mpNodePtr)) != 0)
+            if ((bgapi2Return = ELSARO_Device_GetRemoteNode(mpDevice, new global::System.Text.StringBuilder(name), ref mpNodePtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new Node(mpNodePtr);
         }
 
         internal NodeMap GetRemoteNodeTree()
         {
-            IntPtr mpNodeMapPtr = new System.IntPtr(0);
+            IntPtr mpNodeMapPtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetRemoteNodeTree(mpDevice, ref mpNodeMapPtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new NodeMap(mpNodeMapPtr);
         }
 
         public NodeMap GetRemoteNodeList()
         {
-            IntPtr mpNodeMapPtr = new System.IntPtr(0);
+            IntPtr mpNodeMapPtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetRemoteNodeList(mpDevice, ref mpNodeMapPtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new NodeMap(mpNodeMapPtr);
         }
@@ -1178,14 +1178,14 @@ namespace ELSARO
             // status and update file getters below all follow this pattern.
             if ((bgapi2Return = ELSARO_Device_GetRemoteConfigurationFile(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             // Casting the reported length to int means a length above int.MaxValue wraps around in
             // the cast instead of being rejected.
-            System.Text.StringBuilder sConfigFile = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sConfigFile = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetRemoteConfigurationFile(mpDevice, sConfigFile, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sConfigFile.ToString();
         }
@@ -1193,30 +1193,30 @@ namespace ELSARO
         internal void SetRemoteConfigurationFile(string sXml)
         {
             int bgapi2Return = 0;
-            if ((bgapi2Return = ELSARO_Device_SetRemoteConfigurationFile(mpDevice, new System.Text.StringBuilder(sXml))) != 0)
+            if ((bgapi2Return = ELSARO_Device_SetRemoteConfigurationFile(mpDevice, new global::System.Text.StringBuilder(sXml))) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }
 
         internal NodeMap GetUpdateNodeTree()
         {
-            IntPtr mpNodeMapPtr = new System.IntPtr(0);
+            IntPtr mpNodeMapPtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetUpdateNodeTree(mpDevice, ref mpNodeMapPtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new NodeMap(mpNodeMapPtr);
         }
 
         internal NodeMap GetUpdateNodeList()
         {
-            IntPtr mpNodeMapPtr = new System.IntPtr(0);
+            IntPtr mpNodeMapPtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetUpdateNodeList(mpDevice, ref mpNodeMapPtr)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return new NodeMap(mpNodeMapPtr);
         }
@@ -1229,12 +1229,12 @@ namespace ELSARO
             // fill.
             if ((bgapi2Return = ELSARO_Device_GetUpdateConfigurationFile(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
-            System.Text.StringBuilder sConfigFile = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sConfigFile = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetUpdateConfigurationFile(mpDevice, sConfigFile, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sConfigFile.ToString();
         }
@@ -1247,7 +1247,7 @@ namespace ELSARO
             // throws instead of returning a count.
             if ((bgapi2Return = ELSARO_Device_GetNumDataStreams(mpDevice, ref iNumDataStreams)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return iNumDataStreams;
         }
@@ -1258,12 +1258,12 @@ namespace ELSARO
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetVendor(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
-            System.Text.StringBuilder sVendor = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sVendor = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetVendor(mpDevice, sVendor, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sVendor.ToString();
         }
@@ -1274,12 +1274,12 @@ namespace ELSARO
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetModel(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
-            System.Text.StringBuilder sModel = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sModel = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetModel(mpDevice, sModel, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sModel.ToString();
         }
@@ -1290,12 +1290,12 @@ namespace ELSARO
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetSerialNumber(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
-            System.Text.StringBuilder sSerialNumber = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sSerialNumber = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetSerialNumber(mpDevice, sSerialNumber, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sSerialNumber.ToString();
         }
@@ -1306,12 +1306,12 @@ namespace ELSARO
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetTLType(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
-            System.Text.StringBuilder sTLType = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sTLType = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetTLType(mpDevice, sTLType, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sTLType.ToString();
         }
@@ -1322,12 +1322,12 @@ namespace ELSARO
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetDisplayName(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
-            System.Text.StringBuilder sDisplayName = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sDisplayName = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetDisplayName(mpDevice, sDisplayName, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sDisplayName.ToString();
         }
@@ -1338,12 +1338,12 @@ namespace ELSARO
             int bgapi2Return = 0;
             if ((bgapi2Return = ELSARO_Device_GetAccessStatus(mpDevice, null, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
-            System.Text.StringBuilder sAccessStatus = new System.Text.StringBuilder((int)iStringLength);
+            global::System.Text.StringBuilder sAccessStatus = new global::System.Text.StringBuilder((int)iStringLength);
             if ((bgapi2Return = ELSARO_Device_GetAccessStatus(mpDevice, sAccessStatus, ref iStringLength)) != 0)
             {
-                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(bgapi2Return, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             return sAccessStatus.ToString();
         }

@@ -93,14 +93,14 @@ namespace ELSARO
 
             // mpInterface must be assigned before Refresh. The native side creates no devices
             // unless that interface is open.
-            if ((iReturn = ELSARO_Interface_UpdateDeviceList(mpInterface.getInternalPtr(), ref pbChanged, iTimeout)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_Interface_UpdateDeviceList(mpInterface.getInternalPtr(), ref pbChanged, iTimeout)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
 
 
             uint iNumDevices = 0;
-            if ((iReturn = ELSARO_Interface_GetNumDevices(mpInterface.getInternalPtr(), ref iNumDevices)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_Interface_GetNumDevices(mpInterface.getInternalPtr(), ref iNumDevices)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -108,7 +108,7 @@ namespace ELSARO
             for (uint i = 0; i < iNumDevices; i++)
             {
                 global::System.IntPtr pDevice = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_Interface_GetDevice(mpInterface.getInternalPtr(), i, ref pDevice)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_Interface_GetDevice(mpInterface.getInternalPtr(), i, ref pDevice)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -119,13 +119,13 @@ namespace ELSARO
             foreach (var pdev in pHandleList)
             {
                 ulong iSize = 0;
-                if ((iReturn = ELSARO_Device_GetID(pdev, null, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_Device_GetID(pdev, null, ref iSize)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
-                if ((iReturn = ELSARO_Device_GetID(pdev, sId, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_Device_GetID(pdev, sId, ref iSize)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }

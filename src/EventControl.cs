@@ -293,7 +293,7 @@ ThrowBGAPI2Exception.start( -1009, "The input EventMode is out of range.", Metho
 
 if (mIsOpen == false)
 {
-ThrowBGAPI2Exception.start( (Int32)GenTLException.GC_ERR.ERR_NOT_INITIALIZED , "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString() );
+ThrowBGAPI2Exception.start( (Int32)Result.NOT_INITIALIZED , "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString() );
 }
 
 // Asking for the mode already active returns early, so the native mode is not set again and no
@@ -359,7 +359,7 @@ public void UnregisterPnPEvent()
 {
 if (mIsOpen == false)
 {
-ThrowBGAPI2Exception.start(((Int32)GenTLException.GC_ERR.ERR_NOT_INITIALIZED), "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString());
+ThrowBGAPI2Exception.start(((Int32)Result.NOT_INITIALIZED), "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString());
 }
 
 // Stops the worker before turning the native mode off, so the worker is no longer blocked in
@@ -415,12 +415,12 @@ public bool GetPnPEvent(ref PnPEvent pnpEvent, ulong iTimeout)
 Int32 bgapi2Error = ELSARO_Interface_GetPnPEvent(mBgapiBaseObj, pnpEvent.getInternalPtr(), iTimeout);
 // Timeout and abort both return false without throwing, so polling loops can tell "no event" from
 // a real failure.
-if (bgapi2Error == (Int32)GenTLException.GC_ERR.ERR_TIMEOUT)
+if (bgapi2Error == (Int32)Result.TIMEOUT)
 {
 // everything is fine, but we just timed out
 return false;
 }
-else if (bgapi2Error == (Int32)GenTLException.GC_ERR.ERR_ABORT)
+else if (bgapi2Error == (Int32)Result.ABORT)
 {
 // everything is fine, but get registration was canceled
 return false;
@@ -443,7 +443,7 @@ public void RegisterPnPEventHandler(PnPEventHandler pEventHandler)
 {
 if (null == pEventHandler)
 {
-ThrowBGAPI2Exception.start((Int32)GenTLException.GC_ERR.ERR_INVALID_PARAMETER, "Invalid EventHandler argument passed", MethodBase.GetCurrentMethod().ToString());
+ThrowBGAPI2Exception.start((Int32)Result.INVALID_PARAMETER, "Invalid EventHandler argument passed", MethodBase.GetCurrentMethod().ToString());
 }
 
 // Adding the same handler twice makes it run twice for each event.

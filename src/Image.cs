@@ -83,7 +83,7 @@ namespace ELSARO
                     int nBGAPIError = 0;
                     if ((nBGAPIError = ELSARO_Image_Release(mpImage)) != 0)
                     {
-                        ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                        ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
                     }
                 }
             }
@@ -100,7 +100,7 @@ namespace ELSARO
             int nBGAPIError = 0;
             if ((nBGAPIError = ELSARO_Image_Init(mpImage, width, height, t_pixelformat, pBuffer, uBufferSize)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
         }
 
@@ -113,7 +113,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Image_InitFromBuffer(mpImage, buffer.mpBuffer);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
         }
 
@@ -127,7 +127,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Image_Scale(mpImage, img_dst.mpImage, scaling_factor_x, scaling_factor_y);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
         }
 
@@ -220,7 +220,7 @@ namespace ELSARO
             int nBGAPIError = 0;
             if ((nBGAPIError = ELSARO_Image_GetWidth(mpImage, ref value)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return value;
@@ -233,7 +233,7 @@ namespace ELSARO
             int nBGAPIError = 0;
             if ((nBGAPIError = ELSARO_Image_GetHeight(mpImage, ref value)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return value;
@@ -246,7 +246,7 @@ namespace ELSARO
             int nBGAPIError = 0;
             if ((nBGAPIError = ELSARO_Image_GetLength(mpImage, ref value)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return value;
@@ -264,14 +264,14 @@ namespace ELSARO
             int nBGAPIError = 0;
             if ((nBGAPIError = ELSARO_Image_GetPixelformat(mpImage, null, ref size)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             StringBuilder t_value = new StringBuilder((int)size);
 
             if ((nBGAPIError = ELSARO_Image_GetPixelformat(mpImage, t_value, ref size)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return t_value.ToString();
@@ -284,7 +284,7 @@ namespace ELSARO
             int nBGAPIError = 0;
             if ((nBGAPIError = ELSARO_Image_GetBuffer(mpImage, ref value)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return value;
@@ -300,13 +300,13 @@ namespace ELSARO
             if (mpImage == IntPtr.Zero)
             {
                 ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized.",
-                System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
 
             if ((nBGAPIError = ELSARO_Image_GetNodeTree(mpImage, ref node_map)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             NodeMap node = new NodeMap(node_map);
@@ -323,7 +323,7 @@ namespace ELSARO
             if (mpImage == IntPtr.Zero)
             {
                 ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized",
-                System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
 
@@ -331,7 +331,7 @@ namespace ELSARO
 
             if ((nBGAPIError = ELSARO_Image_GetNodeList(mpImage, ref node_map)) != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             NodeMap node = new NodeMap(node_map);

@@ -94,13 +94,13 @@ namespace ELSARO
 
             // mpSystem must be set by the owner before Refresh; a null mpSystem throws
             // NullReferenceException.
-            if ((iReturn = ELSARO_System_UpdateInterfaceList(mpSystem.getInternalPtr(), ref pbChanged, iTimeout)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_System_UpdateInterfaceList(mpSystem.getInternalPtr(), ref pbChanged, iTimeout)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
 
             uint iNumIfaces = 0;
-            if ((iReturn = ELSARO_System_GetNumInterfaces(mpSystem.getInternalPtr(), ref iNumIfaces)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_System_GetNumInterfaces(mpSystem.getInternalPtr(), ref iNumIfaces)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -108,7 +108,7 @@ namespace ELSARO
             for (uint i = 0; i < iNumIfaces; i++)
             {
                 global::System.IntPtr pIface = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_System_GetInterface(mpSystem.getInternalPtr(), i, ref pIface)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_System_GetInterface(mpSystem.getInternalPtr(), i, ref pIface)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -119,13 +119,13 @@ namespace ELSARO
             foreach (var pInterface in pHandleList)
             {
                 ulong iSize = 0;
-                if ((iReturn = ELSARO_Interface_GetID(pInterface, null, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_Interface_GetID(pInterface, null, ref iSize)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
-                if ((iReturn = ELSARO_Interface_GetID(pInterface, sId, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_Interface_GetID(pInterface, sId, ref iSize)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }

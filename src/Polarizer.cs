@@ -124,7 +124,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_Create(ref pPolarizer);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             mpPolarizer = pPolarizer;
         }
@@ -139,7 +139,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_Release(mpPolarizer);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             Dispose(true);
@@ -156,7 +156,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_IsPolarized(device.getInternalPtr(), ref is_polarized, ref t_is_color);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             is_color = t_is_color;
 
@@ -172,7 +172,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_Initialize(mpPolarizer, buffer.getInternalPtr());
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;
@@ -186,7 +186,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_ReadCalibrationData(mpPolarizer, device.getInternalPtr());
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;
@@ -197,7 +197,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_EnableInterpolation(mpPolarizer, interpolate);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;
@@ -211,7 +211,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_EnableSingleFormat(mpPolarizer, Convert.ToInt32(format));
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;
@@ -226,7 +226,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_Enable(mpPolarizer, Convert.ToInt32(format), enable);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;
@@ -240,7 +240,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_Get(mpPolarizer, Convert.ToInt32(format), image.getInternalPtr());
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;
@@ -254,7 +254,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_Get(mpPolarizer, Convert.ToInt32(format), image.getInternalPtr());
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;
@@ -271,14 +271,14 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_GetFormatString(Convert.ToInt32(format), null, ref pSize);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             StringBuilder t_pString = new StringBuilder((int)pSize);
             nBGAPIError = ELSARO_Polarizer_GetFormatString(Convert.ToInt32(format), t_pString, ref pSize);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return t_pString.ToString();
@@ -295,7 +295,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_IsFormatAvailable(Convert.ToInt32(format), color, ref is_available);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return is_available;
@@ -310,7 +310,7 @@ namespace ELSARO
             int nBGAPIError = ELSARO_Polarizer_SetMaxThreads(mpPolarizer, number);
             if (nBGAPIError != 0)
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
             return;

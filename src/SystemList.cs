@@ -276,7 +276,7 @@ namespace ELSARO
             // fills the buffer.
             iReturn = ELSARO_GetEnv(null, ref iSize);
             
-            if ((iReturn != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS))
+            if ((iReturn != (int)Result.SUCCESS))
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -285,7 +285,7 @@ namespace ELSARO
             
             iReturn = ELSARO_GetEnv(sEnv, ref iSize);
             
-            if ((iReturn != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS))
+            if ((iReturn != (int)Result.SUCCESS))
             {
 
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
@@ -302,7 +302,7 @@ namespace ELSARO
         {
             int iReturn = 0;
             StringBuilder sEnv = new StringBuilder(env);
-            if ((iReturn = ELSARO_SetEnv(sEnv)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_SetEnv(sEnv)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -320,7 +320,7 @@ namespace ELSARO
             // used.
             if (producer_path_.Length == 0)
             {
-                if ((iReturn = ELSARO_UpdateSystemList()) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_UpdateSystemList()) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -328,14 +328,14 @@ namespace ELSARO
             else
             {
                 StringBuilder lpath = new StringBuilder(producer_path_);
-                if ((iReturn = ELSARO_UpdateSystemListFromPath(lpath)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_UpdateSystemListFromPath(lpath)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
             }
 
             uint iNumSystems = 0;
-            if ((iReturn = ELSARO_GetNumSystems(ref iNumSystems)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_GetNumSystems(ref iNumSystems)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -343,7 +343,7 @@ namespace ELSARO
             for (uint i = 0; i < iNumSystems; i++)
             {
                 global::System.IntPtr pSys = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_GetSystem(i, ref pSys)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_GetSystem(i, ref pSys)) != (int)Result.SUCCESS)
                 {
 
                     // Error -1004 is tolerated here, so pSys may still be zero when it is added to
@@ -360,7 +360,7 @@ namespace ELSARO
             foreach (var pSystem in pHandleList)
             {
                 ulong iSize = 0;
-                if ((iReturn = ELSARO_System_GetID(pSystem, null, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_System_GetID(pSystem, null, ref iSize)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -368,7 +368,7 @@ namespace ELSARO
                 // Same two-step pattern: query the id length first, then fetch the id into a
                 // buffer of that capacity.
                 StringBuilder sId = new StringBuilder((int)iSize);
-                if ((iReturn = ELSARO_System_GetID(pSystem, sId, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+                if ((iReturn = ELSARO_System_GetID(pSystem, sId, ref iSize)) != (int)Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -414,14 +414,14 @@ namespace ELSARO
         {
             int iReturn = 0;
             ulong iSize = 0;
-            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), null, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), null, ref iSize)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); 
             }
 
             StringBuilder sId = new StringBuilder((int)iSize);
 
-            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), sId, ref iSize)) != (int)PInvokeErrorCodesBgapi.ELSARO_RETURN_CODE_SUCCESS)
+            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), sId, ref iSize)) != (int)Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); 
             }

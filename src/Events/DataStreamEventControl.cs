@@ -29,7 +29,7 @@ namespace ELSARO.Events
         public event NewBufferEventHandler NewBufferEvent;
 
         //background event worker
-        System.ComponentModel.BackgroundWorker backgroundWorker1 = null;
+        global::System.ComponentModel.BackgroundWorker backgroundWorker1 = null;
 
         internal DataStream mDataStream = null;
 
@@ -57,7 +57,7 @@ namespace ELSARO.Events
                     // Reset before starting so the wait below sees only the flag set by this
                     // worker's DoWork.
                     bWasStarted = false;
-                    backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
+                    backgroundWorker1 = new global::System.ComponentModel.BackgroundWorker();
                     backgroundWorker1.WorkerSupportsCancellation = true;
                     backgroundWorker1.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
                     backgroundWorker1.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
