@@ -225,9 +225,9 @@ namespace ELSARO
         {
             lock (sync)
             {
-                // The previous path is saved only on first creation. A second call would otherwise
-                // save this wrapper's own path as the one to restore.
-                if (instance == null)
+                // The previous path is saved only while none is saved. A second call would otherwise
+                // save this wrapper's own path as the one to restore; ReleaseInstance clears it.
+                if (sEnv == string.Empty)
                 {
                     sEnv = SystemList.getEnviromentPath();
                 }

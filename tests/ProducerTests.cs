@@ -1,0 +1,68 @@
+using System.IO;
+using System.Linq;
+using ELSARO;
+using ELSARO.Exceptions;
+using Xunit;
+
+namespace ElsaroTests
+{
+    public class ProducerTests : Sim
+    {
+        [Fact]
+        public void FindsProducersOfAFolderAndReleasesThem()
+        {
+            File.Copy(ShippedProducer, Path.Combine(Folder, "second.cti"));
+            SystemList list = SystemList.CreateInstanceFromPath(Folder);
+            list.Refresh();
+
+            Assert.Equal(2, list.Count);
+            Assert.Equal(new[] { "second.cti", "simulated.cti" }, list.Keys.OrderBy(k => k));
+            Assert.Equal("simulated.cti", list.find("simulated.cti").Value.Id);
+            Assert.Null(list.find("missing.cti").Value);
+            Assert.Equal(2, list.Cast<object>().Count());
+
+            File.Delete(Path.Combine(Folder, "second.cti"));
+            list.Refresh();
+            Assert.Equal(new[] { "simulated.cti" }, list.Keys);
+
+            SystemList.ReleaseInstance();
+            Assert.Equal(0, SystemList.Instance.Count);
+        }
+
+        [Fact]
+        public void FindsProducersOfTheDefaultPath()
+        {
+            SystemList.ReleaseInstance();
+            SystemList.Instance.Refresh();
+
+            Assert.Contains("simulated.cti", SystemList.Instance.Keys);
+            Assert.Equal("Simulated Producer", SystemList.Instance["simulated.cti"].Model);
+        }
+
+        [Fact]
+        public void LoadsOneProducerFileAndAddsIt()
+        {
+            ELSARO.System system = new ELSARO.System(Path.Combine(Folder, "simulated.cti"));
+            SystemList.Instance.Add(system);
+
+            Assert.Same(system, SystemList.Instance["simulated.cti"]);
+            Assert.Equal("ELSARO Simulation", system.Vendor);
+        }
+
+        [Fact]
+        public void FailedCallsThrowTypedExceptionsWithTheSdkText()
+        {
+            var missingFolder = Assert.Throws<InvalidParameterException>(
+                () => SystemList.CreateInstanceFromPath(Path.Combine(Folder, "missing")).Refresh());
+            Assert.Contains("ELSARO_UpdateSystemListFromPath", missingFolder.GetErrorDescription());
+            Assert.Contains("is not a readable folder", missingFolder.ToString());
+
+            var missingFile = Assert.Throws<InvalidParameterException>(() => new ELSARO.System(Path.Combine(Folder, "missing.cti")));
+            Assert.Contains("can't be read", missingFile.GetErrorDescription());
+
+            ELSARO.System system = OpenSystem();
+            var twice = Assert.Throws<ResourceInUseException>(() => system.Open());
+            Assert.Contains("already open", twice.GetErrorDescription());
+        }
+    }
+}
