@@ -22,6 +22,7 @@ struct node {
 static const char *const CATS[6] = { "DeviceControl", "ImageFormatControl", "AcquisitionControl",
                                      "EventControl", "ChunkDataControl", "TransportLayerControl" };
 
+/* min and max are a string's or register's length limits; def is a register's address. */
 static const struct feature {
     const char *name, *iface, *display, *desc, *vis, *access, *unit, *repr;
     int cat; int64_t min, max, inc, def, eventid;
@@ -277,7 +278,7 @@ static int check_read(const char *fn, node *n)
 {
     if (n->gate && !*n->gate) return fail(NOT_AVAILABLE, fn, "node %s is not available now", n->name);
     if (n->dev && n->f >= 0 && !n->dev->open) return fail(NOT_INITIALIZED, fn, "device %s is not open", n->dev->id);
-    if (!node_available(n)) return fail(NOT_AVAILABLE, fn, "node %s is not available now", n->name);
+    if (n->entry < 0 && !node_available(n)) return fail(NOT_AVAILABLE, fn, "node %s is not available now", n->name);
     return 0;
 }
 
@@ -390,7 +391,7 @@ static int render(node *n, char *text, size_t size)
     case F_USERID: return snprintf(text, size, "%s", w ? w->s : d->userid);
     case F_EXPOSURE: return snprintf(text, size, "%g", w ? w->d : d->exposure);
     case F_USERREG:
-        for (int k = 0; k < 16; k++) snprintf(text + 2 * k, size - 2 * k, "%02X", d->memory[0x1000 + k]);
+        for (int k = 0; k < 16; k++) snprintf(text + 2 * k, size - 2 * k, "%02X", d->memory[FEAT[F_USERREG].def + k]);
         return 32;
     }
     if (is(n, "IBoolean")) return snprintf(text, size, "%s", get_i(d, n->f) ? "true" : "false");
@@ -541,7 +542,7 @@ NUMBER(ELSARO_Node_GetDoubleMax, double, is(n, "IFloat"), FEAT[n->f].max)
 NUMBER(ELSARO_Node_GetDoublePrecision, int64_t, is(n, "IFloat"), 2)
 NUMBER(ELSARO_Node_GetMaxStringLength, int64_t, is(n, "IString"), n->info ? 64 : FEAT[n->f].max)
 NUMBER(ELSARO_Node_GetLength, int64_t, is(n, "IRegister"), FEAT[n->f].max)
-NUMBER(ELSARO_Node_GetAddress, int64_t, is(n, "IRegister"), FEAT[n->f].eventid)
+NUMBER(ELSARO_Node_GetAddress, int64_t, is(n, "IRegister"), FEAT[n->f].def)
 
 int ELSARO_Node_GetDoubleInc(node *n, double *out)
 {
@@ -557,7 +558,7 @@ static int register_io(const char *fn, node *n, void *buf, uint64_t len, int wri
     if (r) LEAVE(r);
     if (len > (uint64_t)FEAT[n->f].max) LEAVE(fail(INVALID_PARAMETER, fn, "%llu bytes exceed the %lld of %s",
                                                    (unsigned long long)len, (long long)FEAT[n->f].max, n->name));
-    unsigned char *reg = n->dev->memory + FEAT[n->f].eventid;
+    unsigned char *reg = n->dev->memory + FEAT[n->f].def;
     if (write) memcpy(reg, buf, len); else memcpy(buf, reg, len);
     LEAVE(ok());
 }
