@@ -219,7 +219,7 @@ static sys *load_system(const char *path)
     s->kind = K_SYSTEM;
     if (!realpath(path, s->path)) snprintf(s->path, sizeof s->path, "%s", path);
     const char *slash = strrchr(s->path, '/');
-    snprintf(s->file, sizeof s->file, "%s", slash ? slash + 1 : s->path);
+    snprintf(s->file, sizeof s->file, "%.255s", slash ? slash + 1 : s->path);
     for (int i = 0; i < n; i++) {
         copy_value(s->vendor, sizeof s->vendor, lines[i], "vendor");
         copy_value(s->model, sizeof s->model, lines[i], "model");

@@ -533,7 +533,8 @@ int ELSARO_Node_SetBool(node *n, int v)
 }
 
 #define NUMBER(fn, type, cond, expr) int fn(node *n, type *out) { ENTER; NODE_CHECK(n); ARG_CHECK(out); \
-    if (!(cond)) LEAVE(wrong_type(__func__, n)); *out = (expr); LEAVE(ok()); }
+    if (!(cond)) LEAVE(wrong_type(__func__, n)); \
+    *out = (expr); LEAVE(ok()); }
 NUMBER(ELSARO_Node_GetIntMin, int64_t, is(n, "IInteger") && !n->info, range_min(n->dev, n->f))
 NUMBER(ELSARO_Node_GetIntMax, int64_t, is(n, "IInteger") && !n->info, range_max(n->dev, n->f))
 NUMBER(ELSARO_Node_GetIntInc, int64_t, is(n, "IInteger") && !n->info, FEAT[n->f].inc)
@@ -610,7 +611,8 @@ static const char *const DEV_NAMES[] = { "DeviceID", "DeviceVendorName", "Device
 static const char *const STRINGS[] = { "IString", "IString", "IString", "IString", "IString", NULL };
 
 #define MODULE_MAP(fn, type, k, field, names, info) int fn(type *o, nodemap **out) { ENTER; \
-    if (!valid(o, k)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid handle")); ARG_CHECK(out); \
+    if (!valid(o, k)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid handle")); \
+    ARG_CHECK(out); \
     module_nodes(&o->tree, &o->list, o, info, names, STRINGS); *out = &o->field; LEAVE(ok()); }
 MODULE_MAP(ELSARO_System_GetNodeTree, sys, K_SYSTEM, tree, SYS_NAMES, info_system)
 MODULE_MAP(ELSARO_System_GetNodeList, sys, K_SYSTEM, list, SYS_NAMES, info_system)
