@@ -570,9 +570,11 @@ int ELSARO_Node_Set(node *n, void *buf, uint64_t len) { return register_io(__fun
 /* ---- node maps ---- */
 #define MAP_CHECK(m) if (!valid(m, K_NODEMAP)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid node map handle"))
 
+static int count(const nodemap *m) { return m->gate && !*m->gate ? 0 : m->count; }
+
 static node *find(nodemap *m, const char *name)
 {
-    for (int k = 0; k < m->count; k++) {
+    for (int k = 0; k < count(m); k++) {
         node *n = m->nodes[k];
         if (!strcmp(n->name, name)) return n;
         if (n->children && (n = find(n->children, name))) return n;
@@ -589,17 +591,17 @@ int ELSARO_NodeMap_GetNode(nodemap *m, const char *name, node **out)
     LEAVE(ok());
 }
 
-int ELSARO_NodeMap_GetNodeCount(nodemap *m, uint64_t *count)
+int ELSARO_NodeMap_GetNodeCount(nodemap *m, uint64_t *n)
 {
-    ENTER; MAP_CHECK(m); ARG_CHECK(count);
-    *count = m->count;
+    ENTER; MAP_CHECK(m); ARG_CHECK(n);
+    *n = count(m);
     LEAVE(ok());
 }
 
 int ELSARO_NodeMap_GetNodeByIndex(nodemap *m, uint64_t index, node **out)
 {
     ENTER; MAP_CHECK(m); ARG_CHECK(out);
-    if (index >= (uint64_t)m->count) LEAVE(fail(INVALID_PARAMETER, __func__, "index %llu out of range", (unsigned long long)index));
+    if (index >= (uint64_t)count(m)) LEAVE(fail(INVALID_PARAMETER, __func__, "index %llu out of range", (unsigned long long)index));
     *out = m->nodes[index];
     LEAVE(ok());
 }

@@ -322,6 +322,7 @@ static int create(const char *fn, buffer **out, void *mem, uint64_t size, int ex
     b->kind = K_BUFFER;
     b->mem = mem; b->size = size; b->external = external; b->optimized = optimized;
     b->chunks.kind = K_NODEMAP;
+    b->chunks.gate = &b->chunk;
     reg_add(&b->chunks);
     nodemap_add(&b->chunks, info_node(b, info_chunk, "ChunkFrameID", "IInteger"));
     nodemap_add(&b->chunks, info_node(b, info_chunk, "ChunkTimestamp", "IInteger"));
@@ -488,10 +489,8 @@ int ELSARO_Buffer_GetNodeList(buffer *b, nodemap **out)
 
 int ELSARO_Buffer_GetChunkNodeList(buffer *b, nodemap **out)
 {
-    static nodemap none = { K_NODEMAP, NULL, 0 };
     ENTER; BUF_CHECK(b); ARG_CHECK(out);
-    if (!valid(&none, K_NODEMAP)) reg_add(&none);
-    *out = b->chunk ? &b->chunks : &none;
+    *out = &b->chunks;
     LEAVE(ok());
 }
 

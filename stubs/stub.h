@@ -18,7 +18,8 @@ enum kind { K_SYSTEM = 1, K_IFACE, K_DEVICE, K_STREAM, K_BUFFER, K_NODE, K_NODEM
             K_DEVEVENT, K_IMAGE, K_PROCESSOR, K_POLARIZER };
 
 typedef struct node node;
-typedef struct nodemap { int kind; node **nodes; int count; } nodemap;
+/* A node map; while gate points to zero the map is empty. */
+typedef struct nodemap { int kind; node **nodes; int count; const int *gate; } nodemap;
 
 /* A module's own read-only information, rendered by the owner's info callback. */
 typedef int (*info_fn)(void *owner, const char *name, char *text, size_t size);
