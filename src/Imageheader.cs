@@ -53,7 +53,7 @@ public UInt32 uiStopPattern;
 
 /// <summary>
 /// Reads the header field by field from unmanaged memory in host byte order. The caller must supply
-/// at least 268 bytes: 21 words (84), four 16-bit values (8), eight words (32), 32 reserved words
+/// at least 256 bytes: 21 words (84), four 16-bit values (8), eight words (32), 32 reserved words
 /// (128) and the stop word (4). uiNotDefined stays null because the reserved block is skipped.
 /// </summary>
 public unsafe FreeformatHeader2(IntPtr memptr)
@@ -129,7 +129,7 @@ uiTimeStamp = *(uint*)data;
 data = data + 4;
 // skip not defined from here on
 data = data + 32 * 4;
-// Sits at byte offset 264: 84 + 8 + 32 + 128 bytes precede it.
+// Sits at byte offset 252: 84 + 8 + 32 + 128 bytes precede it.
 uiStopPattern = *(uint*)data;
 }
 

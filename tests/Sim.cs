@@ -58,6 +58,22 @@ namespace ElsaroTests
             return device;
         }
 
+        /// <summary>The camera that OpenStream opened.</summary>
+        protected Device Camera;
+
+        /// <summary>Opens the camera's stream, with small frames of one millisecond each.</summary>
+        protected DataStream OpenStream(string id, long width = 64, long height = 4)
+        {
+            Camera = OpenDevice(id);
+            Camera.RemoteNodeList["Width"].Value = width;
+            Camera.RemoteNodeList["Height"].Value = height;
+            Camera.RemoteNodeList["ExposureTime"].Value = 1000.0;
+            Camera.DataStreams.Refresh();
+            DataStream stream = Camera.DataStreams["Stream0"];
+            stream.Open();
+            return stream;
+        }
+
         public void Dispose()
         {
             SystemList.ReleaseInstance();

@@ -12,21 +12,6 @@ namespace ElsaroTests
 {
     public class StreamTests : Sim
     {
-        Device device;
-
-        /// <summary>Opens the camera's stream with small frames of one millisecond each.</summary>
-        DataStream OpenStream(string id, long width = 64, long height = 4)
-        {
-            device = OpenDevice(id);
-            device.RemoteNodeList["Width"].Value = width;
-            device.RemoteNodeList["Height"].Value = height;
-            device.RemoteNodeList["ExposureTime"].Value = 1000.0;
-            device.DataStreams.Refresh();
-            DataStream stream = device.DataStreams["Stream0"];
-            stream.Open();
-            return stream;
-        }
-
         static List<Buffer> AddBuffers(DataStream stream, int count)
         {
             var buffers = new List<Buffer>();
@@ -47,31 +32,29 @@ namespace ElsaroTests
             return data;
         }
 
-        NodeMap Remote { get { return device.RemoteNodeList; } }
-
-        [Fact]
+                [Fact]
         public void ListsOpensAndReadsTheDataStream()
         {
             DataStream stream = OpenStream("SimCam-Mono", 640, 480);
 
-            Assert.Equal(1, device.DataStreams.Count);
-            Assert.Same(stream, device.DataStreams.find("Stream0").Value);
+            Assert.Equal(1, Camera.DataStreams.Count);
+            Assert.Same(stream, Camera.DataStreams.find("Stream0").Value);
             Assert.True(stream.IsOpen);
             Assert.Equal("Stream0", stream.Id);
             Assert.Equal(307200UL, stream.PayloadSize);
             Assert.False(stream.IsGrabbing);
             Assert.Equal("Custom", stream.TLType);
             Assert.True(stream.IsDefinedPayloadSize);
-            Assert.Same(device, stream.Parent);
+            Assert.Same(Camera, stream.Parent);
             Assert.Equal("Stream0", (string)stream.NodeList["StreamID"].Value);
             Assert.Throws<ResourceInUseException>(() => stream.Open());
 
             stream.Close();
             Assert.False(stream.IsOpen);
-            device.DataStreams.Clear();
-            Assert.Equal(0, device.DataStreams.Count);
-            device.Close();
-            Assert.Throws<NotInitializedException>(() => device.DataStreams.Refresh());
+            Camera.DataStreams.Clear();
+            Assert.Equal(0, Camera.DataStreams.Count);
+            Camera.Close();
+            Assert.Throws<NotInitializedException>(() => Camera.DataStreams.Refresh());
         }
 
         [Fact]
@@ -134,7 +117,7 @@ namespace ElsaroTests
             DataStream stream = OpenStream("SimCam-Mono");
             AddBuffers(stream, 3);
             stream.StartAcquisition(3);
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
 
             for (ulong frame = 1; frame <= 3; frame++)
             {
@@ -155,13 +138,13 @@ namespace ElsaroTests
         public void AcquiresColorFramesWithOffsetAndReverse()
         {
             DataStream stream = OpenStream("SimCam-Color", 32, 2);
-            Remote["OffsetX"].Value = 16L;
-            Remote["OffsetY"].Value = 4L;
-            Remote["ReverseX"].Value = true;
-            Remote["PixelFormat"].Value = "RGB8";
+            Camera.RemoteNodeList["OffsetX"].Value = 16L;
+            Camera.RemoteNodeList["OffsetY"].Value = 4L;
+            Camera.RemoteNodeList["ReverseX"].Value = true;
+            Camera.RemoteNodeList["PixelFormat"].Value = "RGB8";
             AddBuffers(stream, 1);
             stream.StartAcquisition(1);
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
 
             Buffer buffer = stream.GetFilledBuffer(1000);
             byte[] pixels = Bytes(buffer);
@@ -176,11 +159,11 @@ namespace ElsaroTests
         {
             DataStream stream = OpenStream("SimCam-Mono");
             stream.StartAcquisition();
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
             Thread.Sleep(30);
 
             Assert.True(stream.IsGrabbing);
-            Remote["AcquisitionStop"].Execute();
+            Camera.RemoteNodeList["AcquisitionStop"].Execute();
             Assert.True(stream.BufferList.UnderrunCount > 0);
             Assert.Equal(stream.BufferList.UnderrunCount, stream.BufferList.StartedCount);
             Assert.Equal(0UL, stream.BufferList.DeliveredCount);
@@ -199,13 +182,13 @@ namespace ElsaroTests
         public void AcquiresOneFramePerSoftwareTrigger()
         {
             DataStream stream = OpenStream("SimCam-Mono");
-            Remote["TriggerMode"].Value = "On";
+            Camera.RemoteNodeList["TriggerMode"].Value = "On";
             AddBuffers(stream, 2);
             stream.StartAcquisition();
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
 
             Assert.Null(stream.GetFilledBuffer(30));
-            Remote["TriggerSoftware"].Execute();
+            Camera.RemoteNodeList["TriggerSoftware"].Execute();
             Assert.Equal(1UL, stream.GetFilledBuffer(1000).FrameID);
             Assert.Null(stream.GetFilledBuffer(30));
             stream.StopAcquisition();
@@ -215,12 +198,12 @@ namespace ElsaroTests
         public void DescribesAFilledBufferWithChunks()
         {
             DataStream stream = OpenStream("SimCam-Mono");
-            Remote["ChunkModeActive"].Value = true;
+            Camera.RemoteNodeList["ChunkModeActive"].Value = true;
             var buffer = AddBuffers(stream, 1)[0];
             Assert.False(buffer.NewData);
             Assert.Equal(0UL, buffer.ChunkNodeTree.Count);
             stream.StartAcquisition(1);
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
             Assert.Same(buffer, stream.GetFilledBuffer(1000));
 
             Assert.True(buffer.NewData && buffer.ImagePresent && buffer.ContainsChunk);
@@ -252,7 +235,7 @@ namespace ElsaroTests
             stream.BufferList.Add(buffer);
             buffer.QueueBuffer();
             stream.StartAcquisition(1);
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
 
             Assert.Same(buffer, stream.GetFilledBuffer(1000));
             Assert.True(buffer.IsIncomplete);
@@ -275,56 +258,56 @@ namespace ElsaroTests
                 e.BufferObj.QueueBuffer();
             });
             stream.StartAcquisition(5);
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
             for (int i = 0; i < 200 && frames.Count < 5; i++) Thread.Sleep(10);
 
             Assert.Equal(new ulong[] { 1, 2, 3, 4, 5 }, frames);
-            device.Close();
+            Camera.Close();
         }
 
         [Fact]
         public void DeliversExposureEndEventsByPolling()
         {
             DataStream stream = OpenStream("SimCam-Mono");
-            device.RegisterDeviceEvent(EventMode.POLLING);
-            Remote["EventSelector"].Value = "ExposureEnd";
-            Remote["EventNotification"].Value = "On";
-            Remote["TriggerMode"].Value = "On";
+            Camera.RegisterDeviceEvent(EventMode.POLLING);
+            Camera.RemoteNodeList["EventSelector"].Value = "ExposureEnd";
+            Camera.RemoteNodeList["EventNotification"].Value = "On";
+            Camera.RemoteNodeList["TriggerMode"].Value = "On";
             AddBuffers(stream, 1);
             stream.StartAcquisition();
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
             var ev = new DeviceEvent();
-            Assert.False(device.GetDeviceEvent(ref ev, 20));
+            Assert.False(Camera.GetDeviceEvent(ref ev, 20));
 
-            Remote["TriggerSoftware"].Execute();
+            Camera.RemoteNodeList["TriggerSoftware"].Execute();
             Buffer buffer = stream.GetFilledBuffer(1000);
-            Assert.True(device.GetDeviceEvent(ref ev, 1000));
+            Assert.True(Camera.GetDeviceEvent(ref ev, 1000));
             Assert.Equal("0x9001", ev.ID);
             Assert.Equal("ExposureEnd", ev.Name);
             Assert.Equal("Exposure End", ev.DisplayName);
             Assert.Equal(buffer.Timestamp, ev.Timestamp);
             Assert.Equal(8UL, ev.EventMemSize);
             Assert.Equal((long)buffer.FrameID, Marshal.ReadInt64(ev.EventMemPtr));
-            Assert.Equal((long)buffer.FrameID, (long)Remote["EventExposureEndFrameID"].Value);
-            Assert.False(device.GetDeviceEvent(ref ev, 20));
+            Assert.Equal((long)buffer.FrameID, (long)Camera.RemoteNodeList["EventExposureEndFrameID"].Value);
+            Assert.False(Camera.GetDeviceEvent(ref ev, 20));
         }
 
         [Fact]
         public void CallsTheHandlerForDeviceEvents()
         {
             DataStream stream = OpenStream("SimCam-Mono");
-            Remote["EventSelector"].Value = "ExposureStart";
-            Remote["EventNotification"].Value = "On";
+            Camera.RemoteNodeList["EventSelector"].Value = "ExposureStart";
+            Camera.RemoteNodeList["EventNotification"].Value = "On";
             var names = new List<string>();
-            device.RegisterDeviceEvent(EventMode.EVENT_HANDLER);
-            device.RegisterDeviceEventHandler((sender, e) => { lock (names) names.Add(e.Name + " " + Marshal.ReadInt64(e.EventMemPtr)); });
+            Camera.RegisterDeviceEvent(EventMode.EVENT_HANDLER);
+            Camera.RegisterDeviceEventHandler((sender, e) => { lock (names) names.Add(e.Name + " " + Marshal.ReadInt64(e.EventMemPtr)); });
             AddBuffers(stream, 2);
             stream.StartAcquisition(2);
-            Remote["AcquisitionStart"].Execute();
+            Camera.RemoteNodeList["AcquisitionStart"].Execute();
             for (int i = 0; i < 200 && names.Count < 2; i++) Thread.Sleep(10);
 
             Assert.Equal(new[] { "ExposureStart 1", "ExposureStart 2" }, names);
-            device.Close();
+            Camera.Close();
         }
     }
 }
