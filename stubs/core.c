@@ -549,7 +549,6 @@ int ELSARO_Interface_GetDevice(iface *i, uint32_t index, device **out)
 
 /* ---- plug and play ---- */
 typedef struct pnpevent { int kind; char id[128], serial[64]; uint64_t type; } pnpevent;
-static unsigned g_pnpcancel;
 
 static void take_snapshot(iface *i)
 {
@@ -607,12 +606,12 @@ int ELSARO_Interface_GetPnPEvent(iface *i, pnpevent *e, uint64_t timeout)
 {
     ENTER; IF_CHECK(i);
     if (!valid(e, K_PNPEVENT)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid event handle"));
-    unsigned gen = g_pnpcancel;
+    unsigned gen = i->pnpcancel;
     uint64_t deadline = now_ns() + (timeout > 1000000000ull ? 1000000000ull * 1000000ull : timeout * 1000000ull);
     for (;;) {
         if (!i->pnpmode) LEAVE(fail(NOT_INITIALIZED, __func__, "PnP event mode of interface %s is off", i->id));
         if (pnp_change(i, e)) LEAVE(ok());
-        if (gen != g_pnpcancel) LEAVE(fail(ABORT, __func__, "wait for a PnP event was cancelled"));
+        if (gen != i->pnpcancel) LEAVE(fail(ABORT, __func__, "wait for a PnP event was cancelled"));
         uint64_t now = now_ns();
         if (now >= deadline) LEAVE(fail(TIMEOUT, __func__, "no PnP event within %llu ms", (unsigned long long)timeout));
         uint64_t until = now + 20000000ull < deadline ? now + 20000000ull : deadline;
@@ -624,7 +623,7 @@ int ELSARO_Interface_GetPnPEvent(iface *i, pnpevent *e, uint64_t timeout)
 int ELSARO_Interface_CancelGetPnPEvent(iface *i)
 {
     ENTER; IF_CHECK(i);
-    g_pnpcancel++;
+    i->pnpcancel++;
     pthread_cond_broadcast(&g_cond);
     LEAVE(ok());
 }

@@ -90,21 +90,8 @@ int ELSARO_CreateImageProcessor(processor **out)
 int ELSARO_ReleaseImageProcessor(processor *p) { ENTER; PROC_CHECK(p); reg_del(p); LEAVE(ok()); }
 int ELSARO_ImageProcessor_GetVersion(processor *p, char *buf, uint64_t *size) { ENTER; PROC_CHECK(p); LEAVE(str_out(__func__, VERSION, buf, size)); }
 
-int ELSARO_ImageProcessor_GetNodeTree(processor *p, nodemap **out)
-{
-    ENTER; PROC_CHECK(p); ARG_CHECK(out);
-    module_nodes(&p->tree, &p->list, p, info_processor, PROC_NAMES, PROC_IFACES);
-    *out = &p->tree;
-    LEAVE(ok());
-}
-
-int ELSARO_ImageProcessor_GetNodeList(processor *p, nodemap **out)
-{
-    ENTER; PROC_CHECK(p); ARG_CHECK(out);
-    module_nodes(&p->tree, &p->list, p, info_processor, PROC_NAMES, PROC_IFACES);
-    *out = &p->list;
-    LEAVE(ok());
-}
+MODULE_MAP(ELSARO_ImageProcessor_GetNodeTree, processor, K_PROCESSOR, tree, PROC_NAMES, PROC_IFACES, info_processor)
+MODULE_MAP(ELSARO_ImageProcessor_GetNodeList, processor, K_PROCESSOR, list, PROC_NAMES, PROC_IFACES, info_processor)
 
 int ELSARO_ImageProcessor_CreateEmptyImage(processor *p, image **out)
 {
@@ -236,21 +223,8 @@ int ELSARO_Image_GetLength(image *i, uint64_t *out) { ENTER; IMG_CHECK(i); ARG_C
 int ELSARO_Image_GetBuffer(image *i, void **out) { ENTER; IMG_CHECK(i); ARG_CHECK(out); *out = i->data; LEAVE(ok()); }
 int ELSARO_Image_GetPixelformat(image *i, char *buf, uint64_t *size) { ENTER; IMG_CHECK(i); LEAVE(str_out(__func__, i->format, buf, size)); }
 
-int ELSARO_Image_GetNodeTree(image *i, nodemap **out)
-{
-    ENTER; IMG_CHECK(i); ARG_CHECK(out);
-    module_nodes(&i->tree, &i->list, i, info_image, IMG_NAMES, IMG_IFACES);
-    *out = &i->tree;
-    LEAVE(ok());
-}
-
-int ELSARO_Image_GetNodeList(image *i, nodemap **out)
-{
-    ENTER; IMG_CHECK(i); ARG_CHECK(out);
-    module_nodes(&i->tree, &i->list, i, info_image, IMG_NAMES, IMG_IFACES);
-    *out = &i->list;
-    LEAVE(ok());
-}
+MODULE_MAP(ELSARO_Image_GetNodeTree, image, K_IMAGE, tree, IMG_NAMES, IMG_IFACES, info_image)
+MODULE_MAP(ELSARO_Image_GetNodeList, image, K_IMAGE, list, IMG_NAMES, IMG_IFACES, info_image)
 
 /* ---- polarizer ---- */
 #define NFORMATS 12

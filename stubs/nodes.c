@@ -612,16 +612,12 @@ static const char *const IF_NAMES[] = { "InterfaceID", "InterfaceDisplayName", "
 static const char *const DEV_NAMES[] = { "DeviceID", "DeviceVendorName", "DeviceModelName", "DeviceSerialNumber", "DeviceAccessStatus", NULL };
 static const char *const STRINGS[] = { "IString", "IString", "IString", "IString", "IString", NULL };
 
-#define MODULE_MAP(fn, type, k, field, names, info) int fn(type *o, nodemap **out) { ENTER; \
-    if (!valid(o, k)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid handle")); \
-    ARG_CHECK(out); \
-    module_nodes(&o->tree, &o->list, o, info, names, STRINGS); *out = &o->field; LEAVE(ok()); }
-MODULE_MAP(ELSARO_System_GetNodeTree, sys, K_SYSTEM, tree, SYS_NAMES, info_system)
-MODULE_MAP(ELSARO_System_GetNodeList, sys, K_SYSTEM, list, SYS_NAMES, info_system)
-MODULE_MAP(ELSARO_Interface_GetNodeTree, iface, K_IFACE, tree, IF_NAMES, info_iface)
-MODULE_MAP(ELSARO_Interface_GetNodeList, iface, K_IFACE, list, IF_NAMES, info_iface)
-MODULE_MAP(ELSARO_Device_GetNodeTree, device, K_DEVICE, tree, DEV_NAMES, info_device)
-MODULE_MAP(ELSARO_Device_GetNodeList, device, K_DEVICE, list, DEV_NAMES, info_device)
+MODULE_MAP(ELSARO_System_GetNodeTree, sys, K_SYSTEM, tree, SYS_NAMES, STRINGS, info_system)
+MODULE_MAP(ELSARO_System_GetNodeList, sys, K_SYSTEM, list, SYS_NAMES, STRINGS, info_system)
+MODULE_MAP(ELSARO_Interface_GetNodeTree, iface, K_IFACE, tree, IF_NAMES, STRINGS, info_iface)
+MODULE_MAP(ELSARO_Interface_GetNodeList, iface, K_IFACE, list, IF_NAMES, STRINGS, info_iface)
+MODULE_MAP(ELSARO_Device_GetNodeTree, device, K_DEVICE, tree, DEV_NAMES, STRINGS, info_device)
+MODULE_MAP(ELSARO_Device_GetNodeList, device, K_DEVICE, list, DEV_NAMES, STRINGS, info_device)
 
 #define DEV_CHECK(d) if (!valid(d, K_DEVICE)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid device handle"))
 #define DEV_OPEN(d) DEV_CHECK(d); if (!d->open) LEAVE(fail(NOT_INITIALIZED, __func__, "device %s is not open", d->id))

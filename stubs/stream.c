@@ -203,21 +203,8 @@ int ELSARO_DataStream_Close(stream *s)
     LEAVE(ok());
 }
 
-int ELSARO_DataStream_GetNodeTree(stream *s, nodemap **out)
-{
-    ENTER; STREAM_CHECK(s); ARG_CHECK(out);
-    module_nodes(&s->tree, &s->list, s, info_stream, STREAM_NAMES, STREAM_IFACES);
-    *out = &s->tree;
-    LEAVE(ok());
-}
-
-int ELSARO_DataStream_GetNodeList(stream *s, nodemap **out)
-{
-    ENTER; STREAM_CHECK(s); ARG_CHECK(out);
-    module_nodes(&s->tree, &s->list, s, info_stream, STREAM_NAMES, STREAM_IFACES);
-    *out = &s->list;
-    LEAVE(ok());
-}
+MODULE_MAP(ELSARO_DataStream_GetNodeTree, stream, K_STREAM, tree, STREAM_NAMES, STREAM_IFACES, info_stream)
+MODULE_MAP(ELSARO_DataStream_GetNodeList, stream, K_STREAM, list, STREAM_NAMES, STREAM_IFACES, info_stream)
 
 int ELSARO_DataStream_GetPayloadSize(stream *s, uint64_t *out) { ENTER; STREAM_CHECK(s); ARG_CHECK(out); *out = payload_size(s->dev); LEAVE(ok()); }
 int ELSARO_DataStream_GetDefinesPayloadSize(stream *s, int *out) { ENTER; STREAM_CHECK(s); ARG_CHECK(out); *out = 1; LEAVE(ok()); }
@@ -471,21 +458,8 @@ int ELSARO_Buffer_GetPayloadType(buffer *b, char *buf, uint64_t *size)
 
 int ELSARO_Buffer_GetPixelFormat(buffer *b, char *buf, uint64_t *size) { ENTER; BUF_CHECK(b); LEAVE(str_out(__func__, b->pixelformat, buf, size)); }
 
-int ELSARO_Buffer_GetNodeTree(buffer *b, nodemap **out)
-{
-    ENTER; BUF_CHECK(b); ARG_CHECK(out);
-    module_nodes(&b->tree, &b->list, b, info_buffer, BUF_NAMES, INTEGERS);
-    *out = &b->tree;
-    LEAVE(ok());
-}
-
-int ELSARO_Buffer_GetNodeList(buffer *b, nodemap **out)
-{
-    ENTER; BUF_CHECK(b); ARG_CHECK(out);
-    module_nodes(&b->tree, &b->list, b, info_buffer, BUF_NAMES, INTEGERS);
-    *out = &b->list;
-    LEAVE(ok());
-}
+MODULE_MAP(ELSARO_Buffer_GetNodeTree, buffer, K_BUFFER, tree, BUF_NAMES, INTEGERS, info_buffer)
+MODULE_MAP(ELSARO_Buffer_GetNodeList, buffer, K_BUFFER, list, BUF_NAMES, INTEGERS, info_buffer)
 
 int ELSARO_Buffer_GetChunkNodeList(buffer *b, nodemap **out)
 {

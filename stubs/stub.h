@@ -44,7 +44,7 @@ typedef struct buffer {
     int kind;
     stream *owner;                       /* announced to this stream, NULL when not */
     unsigned char *mem; uint64_t size;   /* the data, owned unless external */
-    int external, optimized, queued, in_output, newdata, acquiring, incomplete, chunk;
+    int external, optimized, queued, in_output, newdata, incomplete, chunk;
     uint64_t frameid, timestamp, hosttimestamp, sizefilled, width, height, xoffset, yoffset;
     uint64_t imagelength, delivered_height;
     char pixelformat[16];
@@ -89,16 +89,15 @@ struct device {
     int eventmode; unsigned evcancel; devevent queue[MAXEVENTS]; int nqueue;
     uint64_t last_end_frameid;
     stream *stream;
-    node *feat[NFEAT], *entries[NFEAT][4], *update_nodes[2];
+    node *feat[NFEAT];
     nodemap tree, list, rtree, rlist, utree, ulist, cats[6], enums[NFEAT], selected;
-    nodemap *cat_list[6];
 };
 
 struct iface {
     int kind;
     sys *parent;
     char id[128], display[128];
-    int present, open, pnpmode, pnpcancel;
+    int present, open, pnpmode; unsigned pnpcancel;
     char **reported; int nreported;      /* "id;serial" of the devices last reported */
     device **devs; int ndevs;
     nodemap tree, list;
@@ -107,7 +106,7 @@ struct iface {
 struct sys {
     int kind;
     char path[4096], file[256], vendor[128], model[128], version[64], tltype[32];
-    int open, scanned;
+    int open;
     iface **ifaces; int nifaces;
     nodemap tree, list;
 };
@@ -143,6 +142,15 @@ int info_iface(void *owner, const char *name, char *text, size_t size);
 int info_device(void *owner, const char *name, char *text, size_t size);
 void module_nodes(nodemap *tree, nodemap *list, void *owner, info_fn fn, const char *const *names,
                   const char *const *ifaces);
+
+/* Defines fn, which hands out the tree or list (field) of a module's information nodes. */
+#define MODULE_MAP(fn, type, k, field, names, ifaces, info) int fn(type *o, nodemap **out) { \
+    pthread_mutex_lock(&g_lock); \
+    int r = !valid(o, k) ? fail(INVALID_HANDLE, __func__, "invalid handle") \
+          : !out ? fail(INVALID_PARAMETER, __func__, "NULL argument") : SUCCESS; \
+    if (!r) { module_nodes(&o->tree, &o->list, o, info, names, ifaces); *out = &o->field; } \
+    pthread_mutex_unlock(&g_lock); \
+    return r; }
 
 /* stream.c */
 void stream_close(stream *s);
