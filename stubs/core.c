@@ -73,6 +73,15 @@ void reg_add(void *p)
     g_handles[g_nhandles++] = p;
 }
 
+/* A zeroed object of the given kind, registered as a handle. */
+void *new_object(size_t size, int kind)
+{
+    int *o = calloc(1, size);
+    *o = kind;
+    reg_add(o);
+    return o;
+}
+
 void reg_del(void *p)
 {
     for (int i = 0; i < g_nhandles; i++)
@@ -215,8 +224,7 @@ static sys *load_system(const char *path)
 {
     char **lines; int n;
     if (read_lines(path, &lines, &n)) return NULL;
-    sys *s = calloc(1, sizeof *s);
-    s->kind = K_SYSTEM;
+    sys *s = new_object(sizeof *s, K_SYSTEM);
     if (!realpath(path, s->path)) snprintf(s->path, sizeof s->path, "%s", path);
     const char *slash = strrchr(s->path, '/');
     snprintf(s->file, sizeof s->file, "%.255s", slash ? slash + 1 : s->path);
@@ -227,7 +235,6 @@ static sys *load_system(const char *path)
         copy_value(s->tltype, sizeof s->tltype, lines[i], "tltype");
     }
     free_lines(lines, n);
-    reg_add(s);
     return s;
 }
 
@@ -389,12 +396,11 @@ int ELSARO_System_UpdateInterfaceList(sys *s, int *changed, uint64_t timeout)
         iface *i = NULL;
         for (int k = 0; k < s->nifaces && !i; k++) if (!strcmp(s->ifaces[k]->id, f[0])) i = s->ifaces[k];
         if (!i) {
-            i = calloc(1, sizeof *i);
-            i->kind = K_IFACE; i->parent = s;
+            i = new_object(sizeof *i, K_IFACE);
+            i->parent = s;
             snprintf(i->id, sizeof i->id, "%s", f[0]);
             s->ifaces = realloc(s->ifaces, (s->nifaces + 1) * sizeof *s->ifaces);
             s->ifaces[s->nifaces++] = i;
-            reg_add(i);
         }
         snprintf(i->display, sizeof i->display, "%s", f[1] ? f[1] : f[0]);
         diff |= !i->present;
@@ -501,13 +507,12 @@ int ELSARO_Interface_UpdateDeviceList(iface *i, int *changed, uint64_t timeout)
         device *d = NULL;
         for (int k = 0; k < i->ndevs && !d; k++) if (!strcmp(i->devs[k]->id, f[0])) d = i->devs[k];
         if (!d) {
-            d = calloc(1, sizeof *d);
-            d->kind = K_DEVICE; d->parent = i;
+            d = new_object(sizeof *d, K_DEVICE);
+            d->parent = i;
             snprintf(d->id, sizeof d->id, "%s", f[0]);
             device_init_features(d);
             i->devs = realloc(i->devs, (i->ndevs + 1) * sizeof *i->devs);
             i->devs[i->ndevs++] = d;
-            reg_add(d);
         }
         snprintf(d->serial, sizeof d->serial, "%s", f[1]);
         snprintf(d->model, sizeof d->model, "%s", f[2]);
@@ -632,10 +637,7 @@ int ELSARO_CreatePnPEvent(pnpevent **out)
 {
     ENTER;
     if (!out) LEAVE(fail(INVALID_PARAMETER, __func__, "NULL argument"));
-    pnpevent *e = calloc(1, sizeof *e);
-    e->kind = K_PNPEVENT;
-    reg_add(e);
-    *out = e;
+    *out = new_object(sizeof **out, K_PNPEVENT);
     LEAVE(ok());
 }
 

@@ -32,13 +32,7 @@ static int bpp(const char *format)
     return !strcmp(format, "Mono8") ? 1 : !strcmp(format, "RGB8") || !strcmp(format, "BGR8") ? 3 : 0;
 }
 
-static image *new_image(void)
-{
-    image *i = calloc(1, sizeof *i);
-    i->kind = K_IMAGE;
-    reg_add(i);
-    return i;
-}
+static image *new_image(void) { return new_object(sizeof(image), K_IMAGE); }
 
 static void set_data(image *i, uint32_t w, uint32_t h, const char *format, unsigned char *data, int own)
 {
@@ -80,10 +74,7 @@ static int info_image(void *owner, const char *name, char *text, size_t size)
 int ELSARO_CreateImageProcessor(processor **out)
 {
     ENTER; ARG_CHECK(out);
-    processor *p = calloc(1, sizeof *p);
-    p->kind = K_PROCESSOR;
-    reg_add(p);
-    *out = p;
+    *out = new_object(sizeof **out, K_PROCESSOR);
     LEAVE(ok());
 }
 
@@ -250,10 +241,7 @@ static int format_index(int format, int *color)
 int ELSARO_Polarizer_Create(polarizer **out)
 {
     ENTER; ARG_CHECK(out);
-    polarizer *p = calloc(1, sizeof *p);
-    p->kind = K_POLARIZER;
-    reg_add(p);
-    *out = p;
+    *out = new_object(sizeof **out, K_POLARIZER);
     LEAVE(ok());
 }
 

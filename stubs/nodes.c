@@ -82,10 +82,9 @@ void nodemap_add(nodemap *m, node *n)
 
 static node *new_node(const char *name, const char *iface)
 {
-    node *n = calloc(1, sizeof *n);
-    n->kind = K_NODE; n->name = name; n->iface = iface; n->display = name; n->desc = "";
+    node *n = new_object(sizeof *n, K_NODE);
+    n->name = name; n->iface = iface; n->display = name; n->desc = "";
     n->f = n->entry = -1;
-    reg_add(n);
     return n;
 }
 

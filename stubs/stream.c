@@ -173,10 +173,8 @@ int ELSARO_Device_GetDataStream(device *d, uint32_t index, stream **out)
     ENTER; DEV_OPEN(d); ARG_CHECK(out);
     if (index) LEAVE(fail(INVALID_PARAMETER, __func__, "device %s has no data stream %u", d->id, index));
     if (!d->stream) {
-        d->stream = calloc(1, sizeof *d->stream);
-        d->stream->kind = K_STREAM;
+        d->stream = new_object(sizeof *d->stream, K_STREAM);
         d->stream->dev = d;
-        reg_add(d->stream);
     }
     *out = d->stream;
     LEAVE(ok());
@@ -305,15 +303,13 @@ static int create(const char *fn, buffer **out, void *mem, uint64_t size, int ex
 {
     ENTER; ARG_CHECK(out);
     if (external && (!mem || !size)) LEAVE(fail(INVALID_PARAMETER, fn, "external memory is NULL or empty"));
-    buffer *b = calloc(1, sizeof *b);
-    b->kind = K_BUFFER;
+    buffer *b = new_object(sizeof *b, K_BUFFER);
     b->mem = mem; b->size = size; b->external = external; b->optimized = optimized;
     b->chunks.kind = K_NODEMAP;
     b->chunks.gate = &b->chunk;
     reg_add(&b->chunks);
     nodemap_add(&b->chunks, info_node(b, info_chunk, "ChunkFrameID", "IInteger"));
     nodemap_add(&b->chunks, info_node(b, info_chunk, "ChunkTimestamp", "IInteger"));
-    reg_add(b);
     *out = b;
     LEAVE(ok());
 }
@@ -472,10 +468,7 @@ int ELSARO_Buffer_GetChunkNodeList(buffer *b, nodemap **out)
 int ELSARO_CreateDeviceEvent(devevent **out)
 {
     ENTER; ARG_CHECK(out);
-    devevent *e = calloc(1, sizeof *e);
-    e->kind = K_DEVEVENT;
-    reg_add(e);
-    *out = e;
+    *out = new_object(sizeof **out, K_DEVEVENT);
     LEAVE(ok());
 }
 

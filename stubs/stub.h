@@ -121,6 +121,7 @@ int fail(int code, const char *fn, const char *fmt, ...);
 int ok(void);
 int str_out(const char *fn, const char *text, char *buf, uint64_t *size);
 void reg_add(void *p);
+void *new_object(size_t size, int kind);
 void reg_del(void *p);
 int valid(const void *p, int kind);
 uint64_t now_ns(void);
