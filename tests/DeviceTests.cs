@@ -120,7 +120,7 @@ namespace ElsaroTests
             iface.RegisterPnPEvent(EventMode.POLLING);
 
             Assert.False(iface.GetPnPEvent(ref pnp, 10));
-            File.AppendAllText(Path.Combine(Folder, "simulated.cti"), "device=SimIface0;SimCam-New;SN2000;SimCam Mono;mono\n");
+            EditProducer(lines => lines.Concat(new[] { "device=SimIface0;SimCam-New;SN2000;SimCam Mono;mono" }));
             Assert.True(iface.GetPnPEvent(ref pnp, 1000));
             Assert.Equal("SimCam-New", pnp.ID);
             Assert.Equal("SN2000", pnp.SerialNumber);
@@ -155,8 +155,15 @@ namespace ElsaroTests
 
         void RemoveDeviceLine(string id)
         {
+            EditProducer(lines => lines.Where(l => !l.Contains(";" + id + ";")));
+        }
+
+        /// <summary>Rewrites the producer file in one step, so the stand-in never reads it half written.</summary>
+        void EditProducer(Func<string[], IEnumerable<string>> edit)
+        {
             string file = Path.Combine(Folder, "simulated.cti");
-            File.WriteAllLines(file, File.ReadAllLines(file).Where(l => !l.Contains(";" + id + ";")));
+            File.WriteAllLines(file + ".new", edit(File.ReadAllLines(file)));
+            File.Replace(file + ".new", file, null);
         }
     }
 }

@@ -249,7 +249,7 @@ namespace ElsaroTests
         public void CallsTheHandlerForEachNewBuffer()
         {
             DataStream stream = OpenStream("SimCam-Mono");
-            AddBuffers(stream, 2);
+            AddBuffers(stream, 5);
             var frames = new List<ulong>();
             stream.RegisterNewBufferEvent(EventMode.EVENT_HANDLER);
             stream.RegisterNewBufferEventHandler((sender, e) =>
