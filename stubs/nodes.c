@@ -402,26 +402,27 @@ static int render(node *n, char *text, size_t size)
     return snprintf(text, size, "%lld", (long long)get_i(d, n->f));
 }
 
-int ELSARO_Node_GetValue(node *n, char *buf, uint64_t *size)
+/* Hands out n's value as text: any value node's (GetValue), or a string's or enumeration's (GetString). */
+static int read_text(const char *fn, node *n, int any, char *buf, uint64_t *size)
 {
     ENTER; NODE_CHECK(n);
-    if (is(n, "ICommand") || is(n, "ICategory")) LEAVE(wrong_type(__func__, n));
-    int r = check_read(__func__, n);
+    if (any ? is(n, "ICommand") || is(n, "ICategory") : !is(n, "IString") && !is(n, "IEnumeration"))
+        LEAVE(wrong_type(fn, n));
+    int r = check_read(fn, n);
     if (r) LEAVE(r);
     char text[256];
     render(n, text, sizeof text);
-    LEAVE(str_out(__func__, text, buf, size));
+    LEAVE(str_out(fn, text, buf, size));
+}
+
+int ELSARO_Node_GetValue(node *n, char *buf, uint64_t *size)
+{
+    return read_text(__func__, n, 1, buf, size);
 }
 
 int ELSARO_Node_GetString(node *n, char *buf, uint64_t *size)
 {
-    ENTER; NODE_CHECK(n);
-    if (!is(n, "IString") && !is(n, "IEnumeration")) LEAVE(wrong_type(__func__, n));
-    int r = check_read(__func__, n);
-    if (r) LEAVE(r);
-    char text[256];
-    render(n, text, sizeof text);
-    LEAVE(str_out(__func__, text, buf, size));
+    return read_text(__func__, n, 0, buf, size);
 }
 
 int ELSARO_Node_GetInt(node *n, int64_t *v)

@@ -391,9 +391,8 @@ COUNTER(ELSARO_DataStream_GetNumStarted, s->started)
 
 /* Moves the buffers of the stream between its queues: from input (1) or output (2) or unqueued (4)
  * to input (to_input) or to output, or out of both. */
-static int move(const char *fn, stream *s, int from, int to_input, int to_output)
+static int move(stream *s, int from, int to_input, int to_output)
 {
-    (void)fn;
     ENTER; STREAM_OPEN(s);
     for (int k = 0; k < s->nannounced; k++) {
         buffer *b = s->announced[k];
@@ -409,11 +408,11 @@ static int move(const char *fn, stream *s, int from, int to_input, int to_output
     LEAVE(ok());
 }
 
-int ELSARO_DataStream_FlushInputToOutputQueue(stream *s) { return move(__func__, s, 1, 0, 1); }
-int ELSARO_DataStream_FlushAllToInputQueue(stream *s) { return move(__func__, s, 7, 1, 0); }
-int ELSARO_DataStream_FlushUnqueuedToInputQueue(stream *s) { return move(__func__, s, 4, 1, 0); }
-int ELSARO_DataStream_DiscardOutputBuffers(stream *s) { return move(__func__, s, 2, 0, 0); }
-int ELSARO_DataStream_DiscardAllBuffers(stream *s) { return move(__func__, s, 3, 0, 0); }
+int ELSARO_DataStream_FlushInputToOutputQueue(stream *s) { return move(s, 1, 0, 1); }
+int ELSARO_DataStream_FlushAllToInputQueue(stream *s) { return move(s, 7, 1, 0); }
+int ELSARO_DataStream_FlushUnqueuedToInputQueue(stream *s) { return move(s, 4, 1, 0); }
+int ELSARO_DataStream_DiscardOutputBuffers(stream *s) { return move(s, 2, 0, 0); }
+int ELSARO_DataStream_DiscardAllBuffers(stream *s) { return move(s, 3, 0, 0); }
 
 #define BUF_NUMBER(fn, type, expr) int fn(buffer *b, type *out) { ENTER; BUF_CHECK(b); ARG_CHECK(out); *out = (expr); LEAVE(ok()); }
 BUF_NUMBER(ELSARO_Buffer_GetMemPtr, void *, b->mem)
