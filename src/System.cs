@@ -13,7 +13,8 @@ namespace ELSARO
 	public class System : EventControl
     {
 		/// <summary>
-		/// Set only by the internal constructor; a system loaded from a file path keeps a null Id.
+		/// Read from the native system by both constructors; for a system loaded from a file path
+		/// it is the file name.
 		/// </summary>
 		private String mSystemId;															//!< The GenTL Spec provides a unique systemid.
         /// <summary>
@@ -102,6 +103,19 @@ namespace ELSARO
 			}
 			this.mpSystem = pSystem;
             this.mAddedByUser = true;
+
+			// Same two-step call as SystemList.Add: the id's length first, then the id.
+			ulong iIdSize = 0;
+			if((iRetVal = ELSARO_System_GetID(pSystem, null, ref iIdSize)) != (int)Result.SUCCESS)
+			{
+				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+			}
+			StringBuilder pId = new StringBuilder((int)iIdSize);
+			if((iRetVal = ELSARO_System_GetID(pSystem, pId, ref iIdSize)) != (int)Result.SUCCESS)
+			{
+				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+			}
+			this.mSystemId = pId.ToString();
 
 			// The interface list needs its owning system to create and look up interfaces for it.
 			this.myInterfaceList.mpSystem = this;

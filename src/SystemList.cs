@@ -391,9 +391,10 @@ namespace ELSARO
 
             foreach (var kp in mSystemList)
             {
-                // Entries whose handle was not reported in this pass are dropped. Their keys are
-                // collected first, because removing while iterating the dictionary would throw.
-                if (!pHandleList.Contains(kp.Value.getInternalPtr()))
+                // Entries whose handle was not reported in this pass are dropped, unless the caller
+                // added them with Add; those stay until Clear. Their keys are collected first,
+                // because removing while iterating the dictionary would throw.
+                if (!pHandleList.Contains(kp.Value.getInternalPtr()) && !addedByUser(kp.Value))
                 {
                     kList.Add(kp.Key);
                 }

@@ -42,11 +42,23 @@ namespace ElsaroTests
         [Fact]
         public void LoadsOneProducerFileAndAddsIt()
         {
-            ELSARO.System system = new ELSARO.System(Path.Combine(Folder, "simulated.cti"));
-            SystemList.Instance.Add(system);
+            // A folder below the scanned one, which the scan does not enter.
+            string lone = Path.Combine(Directory.CreateDirectory(Path.Combine(Folder, "lone")).FullName, "lone.cti");
+            File.Copy(ShippedProducer, lone);
+            SystemList list = SystemList.CreateInstanceFromPath(Folder);
+            ELSARO.System system = new ELSARO.System(lone);
+            list.Add(system);
 
-            Assert.Same(system, SystemList.Instance["simulated.cti"]);
+            Assert.Same(system, list["lone.cti"]);
+            Assert.Equal("lone.cti", system.Id);
             Assert.Equal("ELSARO Simulation", system.Vendor);
+
+            list.Refresh();
+            Assert.Equal(new[] { "lone.cti", "simulated.cti" }, list.Keys.OrderBy(k => k));
+            Assert.Same(system, list["lone.cti"]);
+
+            SystemList.ReleaseInstance();
+            Assert.Null(SystemList.Instance.find("lone.cti").Value);
         }
 
         [Fact]
