@@ -1,4 +1,4 @@
-/* Stand-in for the native camera SDK elsaro_genicam.dll (see ../shared/STANDIN.md): a plain
+/* Stand-in for the native camera SDK elsaro_genicam.dll (see the README's section on the stand-in): a plain
  * simulated producer with simulated cameras. This file: errors, handles, trace, producers,
  * systems, interfaces, devices and plug-and-play events. */
 #define _GNU_SOURCE
@@ -8,6 +8,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 #include <sys/syscall.h>
 #include <sys/time.h>
 #include <time.h>
@@ -185,9 +186,12 @@ int ELSARO_SetEnv(const char *path)
     LEAVE(ok());
 }
 
-/* Reads the producer file into trimmed lines without comments; -1 when it can't be read. */
+/* Reads the producer file into trimmed lines without comments; -1 when it can't be read or is
+ * no regular file. */
 static int read_lines(const char *path, char ***lines, int *nlines)
 {
+    struct stat st;
+    if (stat(path, &st) || !S_ISREG(st.st_mode)) return -1;
     FILE *f = fopen(path, "r");
     if (!f) return -1;
     char buf[1024];
@@ -582,6 +586,15 @@ static int in_list(char **list, int n, const char *s)
     return -1;
 }
 
+/* Fills e from an "id;serial" entry; a field ends only at ';' or the entry's end. */
+static void pnp_fill(pnpevent *e, const char *entry, uint64_t type)
+{
+    const char *semi = strchr(entry, ';');
+    snprintf(e->id, sizeof e->id, "%.*s", semi ? (int)(semi - entry) : (int)strlen(entry), entry);
+    snprintf(e->serial, sizeof e->serial, "%s", semi ? semi + 1 : "");
+    e->type = type;
+}
+
 /* Fills e with one change between the file and what was last reported; 0 when none. */
 static int pnp_change(iface *i, pnpevent *e)
 {
@@ -593,15 +606,13 @@ static int pnp_change(iface *i, pnpevent *e)
         if (in_list(i->reported, i->nreported, now[k]) < 0) {
             i->reported = realloc(i->reported, (i->nreported + 1) * sizeof *i->reported);
             i->reported[i->nreported++] = strdup(now[k]);
-            e->type = 1; found = 1;
-            sscanf(now[k], "%127[^;];%63s", e->id, e->serial);
+            pnp_fill(e, now[k], 1); found = 1;
         }
     for (int k = 0; k < i->nreported && !found; k++)
         if (in_list(now, n, i->reported[k]) < 0) {
-            sscanf(i->reported[k], "%127[^;];%63s", e->id, e->serial);
+            pnp_fill(e, i->reported[k], 0); found = 1;
             free(i->reported[k]);
             i->reported[k] = i->reported[--i->nreported];
-            e->type = 0; found = 1;
         }
     free_lines(now, n);
     return found;
@@ -643,6 +654,7 @@ int ELSARO_CreatePnPEvent(pnpevent **out)
 
 int ELSARO_ReleasePnPEvent(pnpevent *e)
 {
+    if (!e) return ok();
     ENTER;
     if (!valid(e, K_PNPEVENT)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid event handle"));
     reg_del(e);

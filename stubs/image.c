@@ -1,4 +1,4 @@
-/* Stand-in for the native camera SDK elsaro_genicam.dll (see ../shared/STANDIN.md): a plain
+/* Stand-in for the native camera SDK elsaro_genicam.dll (see the README's section on the stand-in): a plain
  * simulated producer with simulated cameras. This file: images, the image processor and the
  * polarizer. */
 #define _GNU_SOURCE
@@ -78,7 +78,7 @@ int ELSARO_CreateImageProcessor(processor **out)
     LEAVE(ok());
 }
 
-int ELSARO_ReleaseImageProcessor(processor *p) { ENTER; PROC_CHECK(p); reg_del(p); LEAVE(ok()); }
+int ELSARO_ReleaseImageProcessor(processor *p) { if (!p) return ok(); ENTER; PROC_CHECK(p); reg_del(p); LEAVE(ok()); }
 int ELSARO_ImageProcessor_GetVersion(processor *p, char *buf, uint64_t *size) { ENTER; PROC_CHECK(p); LEAVE(str_out(__func__, VERSION, buf, size)); }
 
 MODULE_MAP(ELSARO_ImageProcessor_GetNodeTree, processor, K_PROCESSOR, tree, PROC_NAMES, PROC_IFACES, info_processor)
@@ -162,6 +162,7 @@ int ELSARO_ImageProcessor_TransformImageToBuffer(processor *p, image *src, const
 /* ---- images ---- */
 int ELSARO_Image_Release(image *i)
 {
+    if (!i) return ok();
     ENTER; IMG_CHECK(i);
     set_data(i, 0, 0, "", NULL, 0);
     reg_del(i);
@@ -252,7 +253,7 @@ static void drop_channels(polarizer *p)
     p->initialized = 0;
 }
 
-int ELSARO_Polarizer_Release(polarizer *p) { ENTER; POL_CHECK(p); drop_channels(p); reg_del(p); free(p); LEAVE(ok()); }
+int ELSARO_Polarizer_Release(polarizer *p) { if (!p) return ok(); ENTER; POL_CHECK(p); drop_channels(p); reg_del(p); free(p); LEAVE(ok()); }
 
 int ELSARO_Polarizer_IsPolarized(device *d, int *polarized, int *color)
 {

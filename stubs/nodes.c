@@ -1,4 +1,4 @@
-/* Stand-in for the native camera SDK elsaro_genicam.dll (see ../shared/STANDIN.md): a plain
+/* Stand-in for the native camera SDK elsaro_genicam.dll (see the README's section on the stand-in): a plain
  * simulated producer with simulated cameras. This file: node maps, nodes, the simulated camera's
  * features and the device's memory, stacking, configuration file, update mode and serial port. */
 #define _GNU_SOURCE
@@ -223,7 +223,16 @@ static void apply(device *d, const write_t *w)
     if (w->f == F_EXPOSURE) d->exposure = w->d;
     else if (w->f == F_USERID) snprintf(d->userid, sizeof d->userid, "%s", w->s);
     else if (w->f == F_EVNOTIF) d->notification[d->ival[F_EVSEL] == 0x9001] = (int)w->i;
+    else if (w->f == F_USERREG) memcpy(d->memory + FEAT[F_USERREG].def, w->s, (size_t)w->i);   /* i bytes */
     else d->ival[w->f] = w->i;
+}
+
+/* The register's bytes as a read sees them: a held write covers the first of them. */
+static void register_bytes(device *d, unsigned char *out)
+{
+    write_t *w = held(d, F_USERREG);
+    memcpy(out, d->memory + FEAT[F_USERREG].def, (size_t)FEAT[F_USERREG].max);
+    if (w) memcpy(out, w->s, (size_t)w->i);
 }
 
 static int write_feature(device *d, const write_t *w)
@@ -389,9 +398,12 @@ static int render(node *n, char *text, size_t size)
     case F_SERIAL: return snprintf(text, size, "%s", d->serial);
     case F_USERID: return snprintf(text, size, "%s", w ? w->s : d->userid);
     case F_EXPOSURE: return snprintf(text, size, "%g", w ? w->d : d->exposure);
-    case F_USERREG:
-        for (int k = 0; k < 16; k++) snprintf(text + 2 * k, size - 2 * k, "%02X", d->memory[FEAT[F_USERREG].def + k]);
+    case F_USERREG: {
+        unsigned char reg[16];
+        register_bytes(d, reg);
+        for (int k = 0; k < 16; k++) snprintf(text + 2 * k, size - 2 * k, "%02X", reg[k]);
         return 32;
+    }
     }
     if (is(n, "IBoolean")) return snprintf(text, size, "%s", get_i(d, n->f) ? "true" : "false");
     if (is(n, "IEnumeration")) {
@@ -559,8 +571,14 @@ static int register_io(const char *fn, node *n, void *buf, uint64_t len, int wri
     if (r) LEAVE(r);
     if (len > (uint64_t)FEAT[n->f].max) LEAVE(fail(INVALID_PARAMETER, fn, "%llu bytes exceed the %lld of %s",
                                                    (unsigned long long)len, (long long)FEAT[n->f].max, n->name));
-    unsigned char *reg = n->dev->memory + FEAT[n->f].def;
-    if (write) memcpy(reg, buf, len); else memcpy(buf, reg, len);
+    if (write) {   /* a remote write like any other: held while stacking */
+        write_t w = { .f = n->f, .i = (int64_t)len };
+        memcpy(w.s, buf, len);
+        LEAVE(write_feature(n->dev, &w));
+    }
+    unsigned char reg[16];
+    register_bytes(n->dev, reg);
+    memcpy(buf, reg, len);
     LEAVE(ok());
 }
 

@@ -1,4 +1,4 @@
-/* Stand-in for the native camera SDK elsaro_genicam.dll (see ../shared/STANDIN.md): a plain
+/* Stand-in for the native camera SDK elsaro_genicam.dll (see the README's section on the stand-in): a plain
  * simulated producer with simulated cameras. This file: data streams, buffers, the simulated
  * camera's frames and device events. */
 #define _GNU_SOURCE
@@ -56,7 +56,7 @@ static void detach(stream *s, buffer *b)
     drop(s->announced, &s->nannounced, b);
     drop(s->input, &s->ninput, b);
     drop(s->output, &s->noutput, b);
-    b->queued = b->in_output = 0;
+    b->queued = b->in_output = b->chunk = 0;   /* no frame left: no chunk */
     b->owner = NULL;
     release_memory(b);
 }
@@ -331,6 +331,7 @@ static void forget(nodemap *m, int free_nodes)
 
 int ELSARO_DeleteBuffer(buffer *b, void **user)
 {
+    if (!b) return ok();   /* what a failed create leaves to a finalizer: nothing to delete */
     ENTER; BUF_CHECK(b);
     if (b->owner) detach(b->owner, b);
     release_memory(b);
@@ -473,7 +474,7 @@ int ELSARO_CreateDeviceEvent(devevent **out)
 
 #define EV_CHECK(e) if (!valid(e, K_DEVEVENT)) LEAVE(fail(INVALID_HANDLE, __func__, "invalid event handle"))
 
-int ELSARO_ReleaseDeviceEvent(devevent *e) { ENTER; EV_CHECK(e); reg_del(e); free(e); LEAVE(ok()); }
+int ELSARO_ReleaseDeviceEvent(devevent *e) { if (!e) return ok(); ENTER; EV_CHECK(e); reg_del(e); free(e); LEAVE(ok()); }
 
 int ELSARO_Device_SetDeviceEventMode(device *d, uint32_t mode)
 {

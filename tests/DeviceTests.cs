@@ -120,11 +120,15 @@ namespace ElsaroTests
             iface.RegisterPnPEvent(EventMode.POLLING);
 
             Assert.False(iface.GetPnPEvent(ref pnp, 10));
-            EditProducer(lines => lines.Concat(new[] { "device=SimIface0;SimCam-New;SN2000;SimCam Mono;mono" }));
+            EditProducer(lines => lines.Concat(new[] { "device=SimIface0;SimCam-New;SN 2 B;SimCam Mono;mono" }));
             Assert.True(iface.GetPnPEvent(ref pnp, 1000));
             Assert.Equal("SimCam-New", pnp.ID);
-            Assert.Equal("SN2000", pnp.SerialNumber);
+            Assert.Equal("SN 2 B", pnp.SerialNumber);
             Assert.Equal(PnPType.DEVICEADDED, pnp.PnPType);
+            EditProducer(lines => lines.Concat(new[] { "device=SimIface0;SimCam-Blank;;SimCam Mono;mono" }));
+            Assert.True(iface.GetPnPEvent(ref pnp, 1000));
+            Assert.Equal("SimCam-Blank", pnp.ID);
+            Assert.Equal("", pnp.SerialNumber);
 
             bool got = true;
             var waiting = new Thread(() => got = iface.GetPnPEvent(ref pnp, 10000));

@@ -243,20 +243,32 @@ namespace ElsaroTests
         {
             Device device = OpenDevice("SimCam-Mono");
             Node width = device.RemoteNodeList["Width"];
+            Node register = device.RemoteNodeList["UserDataRegister"];
+            byte[] bytes = { 1, 2, 3, 4 }, read = new byte[4], memory = new byte[4];
 
             device.StartStacking(true);
             width.Value = 320L;
             width.Value = 256L;
+            register.set(bytes);
             Assert.Equal(256L, (long)width.Value);
+            register.get(ref read, 4);
+            Assert.Equal(bytes, read);
+            device.ReadMemory(0x1000, ref memory, 4);
+            Assert.Equal(new byte[4], memory);
             Assert.Throws<InvalidParameterException>(() => width.Value = 100L);
             device.WriteStack();
             Assert.Equal(256L, (long)width.Value);
+            device.ReadMemory(0x1000, ref memory, 4);
+            Assert.Equal(bytes, memory);
 
             device.StartStacking(false);
             width.Value = 128L;
+            register.set(new byte[] { 9, 9, 9, 9 });
             Assert.Equal(256L, (long)width.Value);
             device.CancelStack();
             Assert.Equal(256L, (long)width.Value);
+            device.ReadMemory(0x1000, ref memory, 4);
+            Assert.Equal(bytes, memory);
             Assert.Throws<NotAvailableException>(() => device.WriteStack());
         }
 

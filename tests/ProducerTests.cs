@@ -71,6 +71,7 @@ namespace ElsaroTests
 
             var missingFile = Assert.Throws<InvalidParameterException>(() => new ELSARO.System(Path.Combine(Folder, "missing.cti")));
             Assert.Contains("can't be read", missingFile.GetErrorDescription());
+            Assert.Throws<InvalidParameterException>(() => new ELSARO.System(Folder));
 
             ELSARO.System system = OpenSystem();
             var twice = Assert.Throws<ResourceInUseException>(() => system.Open());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using ELSARO;
@@ -104,9 +105,19 @@ namespace ElsaroTests
             Assert.Equal(0, list.Count);
             Marshal.FreeHGlobal(memory);
 
+            // The test host swallows a finalizer's exception, so the trace shows whether a delete failed.
+            string file = Path.Combine(Folder, "trace.txt");
+            Trace.Instance.ActivateOutputToFile(true, file);
+            Trace.Instance.ActivateMaskError(true);
+            Trace.Instance.Enable(true);
             DropABuffer();
+            Assert.Throws<InvalidParameterException>(() => new Buffer(IntPtr.Zero, 100, null));
             GC.Collect();
             GC.WaitForPendingFinalizers();
+            Trace.Instance.Enable(false);
+            Trace.Instance.ActivateMaskError(false);
+            Trace.Instance.ActivateOutputToFile(false, "");
+            Assert.DoesNotContain("ELSARO_DeleteBuffer", File.ReadAllText(file));
         }
 
         static void DropABuffer() { new Buffer(); }
@@ -224,6 +235,12 @@ namespace ElsaroTests
 
             buffer.QueueBuffer();
             Assert.False(buffer.NewData);
+
+            stream.StopAcquisition();
+            stream.BufferList.DiscardAllBuffers();
+            stream.BufferList.RevokeBuffer(buffer);
+            Assert.False(buffer.ContainsChunk);
+            Assert.Throws<NotAvailableException>(() => buffer.ChunkNodeTree["ChunkFrameID"].Value);
         }
 
         [Fact]
