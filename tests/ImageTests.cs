@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using System.Threading;
 using ELSARO;
 using ELSARO.Exceptions;
 using Xunit;
@@ -190,12 +191,17 @@ namespace ElsaroTests
             Trace trace = Trace.Instance;
             trace.ActivateOutputToFile(true, file);
             trace.ActivateMaskError(true);
+            trace.ActivateMaskWarning(true);
             trace.ActivateMaskInformation(true);
             trace.Enable(true);
             try
             {
                 Assert.True(trace.IsEnabled);
-                Device device = OpenDevice("SimCam-Mono");
+                DataStream stream = OpenStream("SimCam-Mono");
+                Device device = Camera;
+                stream.StartAcquisition();
+                device.RemoteNodeList["AcquisitionStart"].Execute();
+                for (int i = 0; i < 500 && stream.BufferList.UnderrunCount == 0; i++) Thread.Sleep(1);
                 Assert.Throws<ResourceInUseException>(() => device.Open());
                 trace.ActivateOutputOptionPrefix(true);
                 trace.ActivateOutputOptionTimestamp(true);
@@ -205,7 +211,7 @@ namespace ElsaroTests
             }
             finally
             {
-                foreach (var off in new Action<bool>[] { trace.Enable, trace.ActivateMaskError, trace.ActivateMaskInformation,
+                foreach (var off in new Action<bool>[] { trace.Enable, trace.ActivateMaskError, trace.ActivateMaskWarning, trace.ActivateMaskInformation,
                     trace.ActivateOutputOptionPrefix, trace.ActivateOutputOptionTimestamp, trace.ActivateOutputOptionTimestampDiff,
                     trace.ActivateOutputOptionThreadId }) off(false);
                 trace.ActivateOutputToFile(false, "");
@@ -214,6 +220,7 @@ namespace ElsaroTests
             string[] lines = File.ReadAllLines(file);
             Assert.Contains("device SimCam-Mono opened", lines);
             Assert.Contains(lines, l => l.StartsWith("ELSARO_Device_Open failed with -1004: ") && l.Contains("already open"));
+            Assert.Contains(lines, l => l.StartsWith("frame ") && l.EndsWith(" of device SimCam-Mono lost: no buffer queued"));
             Assert.Matches(new Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} \+\d+us \[\d+\] ELSARO Information: device SimCam-Mono closed$"), lines.Last());
             Assert.False(trace.IsEnabled);
         }

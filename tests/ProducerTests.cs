@@ -25,8 +25,11 @@ namespace ElsaroTests
             list.Refresh();
             Assert.Equal(new[] { "simulated.cti" }, list.Keys);
 
+            ELSARO.System open = list["simulated.cti"];
+            open.Open();
             SystemList.ReleaseInstance();
             Assert.Equal(0, SystemList.Instance.Count);
+            Assert.False(open.IsOpen);
         }
 
         [Fact]

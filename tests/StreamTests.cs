@@ -87,10 +87,13 @@ namespace ElsaroTests
             list.FlushInputToOutputQueue();
             Assert.Equal(0UL, list.QueuedCount);
             Assert.Equal(2UL, list.AwaitDeliveryCount);
-            list.DiscardOutputBuffers();
-            Assert.Equal(0UL, list.AwaitDeliveryCount);
+            optimized.QueueBuffer();
             list.FlushUnqueuedToInputQueue();
-            Assert.Equal(4UL, list.QueuedCount);
+            Assert.Equal(2UL, list.QueuedCount);
+            Assert.Equal(2UL, list.AwaitDeliveryCount);
+            list.DiscardOutputBuffers();
+            Assert.Equal(2UL, list.QueuedCount);
+            Assert.Equal(0UL, list.AwaitDeliveryCount);
             list.DiscardAllBuffers();
             Assert.Equal(0UL, list.QueuedCount);
             list.FlushAllToInputQueue();
@@ -99,8 +102,9 @@ namespace ElsaroTests
             Assert.Throws<ResourceInUseException>(() => list.RevokeBuffer(external));
             list.DiscardAllBuffers();
             Assert.Null(list.RevokeBuffer(external));
-            Assert.Equal(3, list.Count);
-            Assert.Equal(3UL, list.AnnouncedCount);
+            Assert.Equal("user", list.RevokeBuffer(withObject));
+            Assert.Equal(2, list.Count);
+            Assert.Equal(2UL, list.AnnouncedCount);
             list.RemoveAll();
             Assert.Equal(0, list.Count);
             Marshal.FreeHGlobal(memory);
@@ -179,13 +183,16 @@ namespace ElsaroTests
             Assert.Equal(stream.BufferList.UnderrunCount, stream.BufferList.StartedCount);
             Assert.Equal(0UL, stream.BufferList.DeliveredCount);
 
-            Exception cancelled = null;
-            var waiting = new Thread(() => cancelled = Record.Exception(() => stream.GetFilledBuffer(10000)));
-            waiting.Start();
-            while (!waiting.Join(50)) stream.CancelGetFilledBuffer();
-            Assert.IsType<AbortException>(cancelled);
-
-            stream.AbortAcquisition();
+            Func<Action, Exception> endWait = end =>
+            {
+                Exception ended = null;
+                var waiting = new Thread(() => ended = Record.Exception(() => stream.GetFilledBuffer(10000)));
+                waiting.Start();
+                while (!waiting.Join(50)) end();
+                return ended;
+            };
+            Assert.IsType<AbortException>(endWait(stream.CancelGetFilledBuffer));
+            Assert.IsType<AbortException>(endWait(stream.AbortAcquisition));
             Assert.False(stream.IsGrabbing);
         }
 
@@ -307,6 +314,16 @@ namespace ElsaroTests
             Assert.Equal((long)buffer.FrameID, Marshal.ReadInt64(ev.EventMemPtr));
             Assert.Equal((long)buffer.FrameID, (long)Camera.RemoteNodeList["EventExposureEndFrameID"].Value);
             Assert.False(Camera.GetDeviceEvent(ref ev, 20));
+
+            bool got = true;
+            var waiting = new Thread(() => got = Camera.GetDeviceEvent(ref ev, 10000));
+            var started = DateTime.Now;
+            waiting.Start();
+            while (!waiting.Join(50)) Camera.CancelGetDeviceEvent();
+            Assert.False(got);
+            Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(5));
+            Camera.UnregisterDeviceEvent();
+            Assert.Throws<NotInitializedException>(() => Camera.GetDeviceEvent(ref ev, 20));
         }
 
         [Fact]
