@@ -1,4 +1,4 @@
-/* Stand-in for the native camera SDK elsaro_genicam.dll (see the README's section on the stand-in): a plain
+/* Stand-in for the native camera SDK elsaro_genicam.dll (see README.md): a plain
  * simulated producer with simulated cameras. This file: errors, handles, trace, producers,
  * systems, interfaces, devices and plug-and-play events. */
 #define _GNU_SOURCE

@@ -1,4 +1,4 @@
-/* Stand-in for the native camera SDK elsaro_genicam.dll (see the README's section on the stand-in): a plain
+/* Stand-in for the native camera SDK elsaro_genicam.dll (see README.md): a plain
  * simulated producer with simulated cameras. This file: data streams, buffers, the simulated
  * camera's frames and device events. */
 #define _GNU_SOURCE

@@ -1,4 +1,4 @@
-/* Stand-in for the native camera SDK elsaro_genicam.dll (see the README's section on the stand-in): a plain
+/* Stand-in for the native camera SDK elsaro_genicam.dll (see README.md): a plain
  * simulated producer with simulated cameras, so that the ELSARO .NET library runs without the
  * vendor's SDK and without cameras. Shared declarations of the stand-in's modules. */
 #ifndef STUB_H

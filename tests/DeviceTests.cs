@@ -130,13 +130,7 @@ namespace ElsaroTests
             Assert.Equal("SimCam-Blank", pnp.ID);
             Assert.Equal("", pnp.SerialNumber);
 
-            bool got = true;
-            var waiting = new Thread(() => got = iface.GetPnPEvent(ref pnp, 10000));
-            var started = DateTime.Now;
-            waiting.Start();
-            while (!waiting.Join(50)) iface.CancelGetPnPEvent();
-            Assert.False(got);
-            Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(5));
+            Assert.Equal(false, EndWait(() => iface.GetPnPEvent(ref pnp, 10000), iface.CancelGetPnPEvent));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Threading;
 using ELSARO;
+using Xunit;
 
 namespace ElsaroTests
 {
@@ -72,6 +74,21 @@ namespace ElsaroTests
             DataStream stream = Camera.DataStreams["Stream0"];
             stream.Open();
             return stream;
+        }
+
+        /// <summary>
+        /// Runs a wait of ten seconds in another thread and calls end until the wait is over, which
+        /// must be well before its time; gives what the wait returned or threw.
+        /// </summary>
+        protected static object EndWait(Func<object> wait, Action end)
+        {
+            object result = null;
+            var started = DateTime.Now;
+            var waiting = new Thread(() => { try { result = wait(); } catch (Exception e) { result = e; } });
+            waiting.Start();
+            while (!waiting.Join(50)) end();
+            Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(5));
+            return result;
         }
 
         public void Dispose()

@@ -183,16 +183,8 @@ namespace ElsaroTests
             Assert.Equal(stream.BufferList.UnderrunCount, stream.BufferList.StartedCount);
             Assert.Equal(0UL, stream.BufferList.DeliveredCount);
 
-            Func<Action, Exception> endWait = end =>
-            {
-                Exception ended = null;
-                var waiting = new Thread(() => ended = Record.Exception(() => stream.GetFilledBuffer(10000)));
-                waiting.Start();
-                while (!waiting.Join(50)) end();
-                return ended;
-            };
-            Assert.IsType<AbortException>(endWait(stream.CancelGetFilledBuffer));
-            Assert.IsType<AbortException>(endWait(stream.AbortAcquisition));
+            Assert.IsType<AbortException>(EndWait(() => stream.GetFilledBuffer(10000), stream.CancelGetFilledBuffer));
+            Assert.IsType<AbortException>(EndWait(() => stream.GetFilledBuffer(10000), stream.AbortAcquisition));
             Assert.False(stream.IsGrabbing);
         }
 
@@ -315,13 +307,7 @@ namespace ElsaroTests
             Assert.Equal((long)buffer.FrameID, (long)Camera.RemoteNodeList["EventExposureEndFrameID"].Value);
             Assert.False(Camera.GetDeviceEvent(ref ev, 20));
 
-            bool got = true;
-            var waiting = new Thread(() => got = Camera.GetDeviceEvent(ref ev, 10000));
-            var started = DateTime.Now;
-            waiting.Start();
-            while (!waiting.Join(50)) Camera.CancelGetDeviceEvent();
-            Assert.False(got);
-            Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(5));
+            Assert.Equal(false, EndWait(() => Camera.GetDeviceEvent(ref ev, 10000), Camera.CancelGetDeviceEvent));
             Camera.UnregisterDeviceEvent();
             Assert.Throws<NotInitializedException>(() => Camera.GetDeviceEvent(ref ev, 20));
         }
