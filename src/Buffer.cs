@@ -291,15 +291,20 @@ namespace ELSARO
 		{
 			// The finalizer releases the native buffer. DeleteBuffer reports the user pointer back
 			// through pUserObj, but the returned value is not used here; the managed user object
-			// lives in mUserObj. Any exception raised here is thrown on the finalizer thread.
+			// lives in mUserObj. A failed delete is swallowed, because an exception that leaves a
+			// finalizer ends the process.
 			int res = 0;
 			IntPtr pUserObj = new global::System.IntPtr(0);
-			if ((res = ELSARO_DeleteBuffer(mpBuffer, ref pUserObj)) != 0)
+			try
 			{
-				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				if ((res = ELSARO_DeleteBuffer(mpBuffer, ref pUserObj)) != 0)
+				{
+					ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
+				}
 			}
-			// This runs only after a successful delete, because a failed delete throws first.
+			catch (Exception)
+			{ }
 			Dispose(true);
 		}
 

@@ -36,7 +36,7 @@ namespace ELSARO
         }
         ~DataStream()
         {
-            Dispose(true);
+            Dispose(false);
         }
 
         protected virtual void Dispose(bool isDisposing)
@@ -44,12 +44,12 @@ namespace ELSARO
             if (!isDisposed)
             {
                 // The bitwise & evaluates both sides, so Close runs only for a live, open handle
-                // when isDisposing is true. The finalizer passes true, so this path also runs from
-                // the finalizer thread.
+                // when isDisposing is true. The finalizer passes false, so Close never runs on the
+                // finalizer thread.
                 if ((mpDataStream != global::System.IntPtr.Zero && mIsOpen) & isDisposing)
                 {
-                    // Errors from Close are swallowed so that disposal, including from the
-                    // finalizer, always reaches the lines below and marks the object disposed.
+                    // Errors from Close are swallowed so that disposal always reaches the lines
+                    // below and marks the object disposed.
                     try
                     {
                         Close();

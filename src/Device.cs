@@ -458,7 +458,7 @@ namespace ELSARO
         [DllImport("elsaro_genicam.dll", EntryPoint = "ELSARO_Device_SetSerialPort")]
         private static extern int ELSARO_Device_SetSerialPort(IntPtr pDevice, global::System.Text.StringBuilder uartname, global::System.Text.StringBuilder comportname);
 
-		~Device() { Dispose(true); }
+		~Device() { Dispose(false); }
          /// <summary>
          /// <para>This method opens the device. Now additional pointer or auxiliary object can be created like</para>
          /// <para>node objects, or data streams. All methods which are not static are not available when the device is in closed</para>
@@ -669,17 +669,22 @@ namespace ELSARO
             // of being rejected.
             IntPtr buffer = Marshal.AllocHGlobal((int)uiLength);            
             int result = ELSARO_Device_ReadMemory(mpDevice, address, uiLength, buffer);
-            if (result == 0)
+            try
             {
-                // Bytes are copied out only when the native read succeeded. arrayBytes must
-                // already be at least uiLength long, because Marshal.Copy neither grows nor
-                // allocates the target array.
-                Marshal.Copy(buffer, arrayBytes, 0, (int)uiLength);
+                if (result == 0)
+                {
+                    // Bytes are copied out only when the native read succeeded. arrayBytes must
+                    // already be at least uiLength long, because Marshal.Copy neither grows nor
+                    // allocates the target array.
+                    Marshal.Copy(buffer, arrayBytes, 0, (int)uiLength);
+                }
             }
-            
-            // The buffer is freed before the error check so that a failed read does not leak the
-            // unmanaged allocation. If Marshal.Copy itself throws, this line is not reached.
-            Marshal.FreeHGlobal(buffer);
+            finally
+            {
+                // The buffer is freed before the error check so that a failed read does not leak
+                // the unmanaged allocation, and also when Marshal.Copy itself throws.
+                Marshal.FreeHGlobal(buffer);
+            }
             if (result != 0)
             {
                 ThrowBGAPI2Exception.start(result, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
@@ -1060,8 +1065,8 @@ namespace ELSARO
 
         /// <summary>
         /// The isDisposed flag makes Dispose run only once. Close is attempted only on an explicit
-        /// dispose of an open device; the finalizer passes true as well, so it can also trigger
-        /// Close. Any exception from Close is swallowed so that disposal always finishes.
+        /// dispose of an open device; the finalizer passes false, so it never runs Close on the
+        /// finalizer thread. Any exception from Close is swallowed so that disposal always finishes.
         /// </summary>
         protected virtual void Dispose(bool isDisposing)
         {

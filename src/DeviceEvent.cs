@@ -40,7 +40,7 @@ createDeviceEvent();
 /// <summary>
 /// Destructor
 /// </summary>
-~DeviceEvent() { Dispose(true); }
+~DeviceEvent() { try { Dispose(true); } catch (Exception) { } }
 
 /// <summary>
 /// Retrieve unique device ID.

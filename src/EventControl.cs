@@ -38,7 +38,7 @@ createPnPEvent();
 /// <summary>
 /// Destructor
 /// </summary>
-~PnPEvent() { Dispose(true); }
+~PnPEvent() { try { Dispose(true); } catch (Exception) { } }
 
 /// <summary>
 /// Returns the unique internal ID to identify this device

@@ -80,9 +80,8 @@ namespace ELSARO
             //
             if ((ret = ELSARO_GetLastError(ref iErrorCode, null, ref size)) != (int)ELSARO.Result.SUCCESS)
             {
-                // Calling GetLastError again from its own failure path recurses until the native
-                // call succeeds or the stack runs out.
-                ThrowBGAPI2Exception.start(ret, getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
+                // A fixed text instead of another GetLastError call, which would recurse.
+                ThrowBGAPI2Exception.start(ret, "Error in " + MethodInfo.GetCurrentMethod().ToString(), MethodInfo.GetCurrentMethod().ToString());
             }
             
             //
@@ -92,7 +91,7 @@ namespace ELSARO
 
             if ((ret = ELSARO_GetLastError(ref iErrorCode, sb, ref size)) != (int)ELSARO.Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(ret, getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(ret, "Error in " + MethodInfo.GetCurrentMethod().ToString(), MethodInfo.GetCurrentMethod().ToString());
             }
 
             return sb.ToString();

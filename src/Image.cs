@@ -202,14 +202,19 @@ namespace ELSARO
         private bool mbReleased = false;
 
         /// <summary>
-        /// The finalizer runs Release, so an image the caller never releases is still freed. An
-        /// exception thrown from here would surface on the finalizer thread.
+        /// The finalizer runs Release, so an image the caller never releases is still freed. A
+        /// failed release is swallowed, because an exception that leaves a finalizer ends the process.
         /// </summary>
         ~Image()
         {
             lock (this)
             {
-                Release();
+                try
+                {
+                    Release();
+                }
+                catch (Exception)
+                { }
             }
         }
 

@@ -94,8 +94,14 @@ namespace ELSARO
         ~ImageProcessor()
         {
             // Passes true from the finalizer, so the native handle is released even without an
-            // explicit Dispose; an exception thrown here would occur on the finalizer thread.
-            Dispose(true);
+            // explicit Dispose; a failed release is swallowed, because an exception that leaves a
+            // finalizer ends the process.
+            try
+            {
+                Dispose(true);
+            }
+            catch (Exception)
+            { }
         }
 
         /// <summary>
@@ -196,11 +202,12 @@ namespace ELSARO
         /// <returns>Returns the created bitmap.</returns>
         public Bitmap CreateBitmap(Image image, Boolean bColoredBitmap)
         {
+            Bitmap bitmap = null;
             try
             {
                 // Width and Height are cast to int; the bitmap is 24-bit RGB for colour or 8-bit
                 // indexed for greyscale.
-                Bitmap bitmap = new Bitmap((int)image.Width, (int)image.Height, bColoredBitmap ? PixelFormat.Format24bppRgb : PixelFormat.Format8bppIndexed);
+                bitmap = new Bitmap((int)image.Width, (int)image.Height, bColoredBitmap ? PixelFormat.Format24bppRgb : PixelFormat.Format8bppIndexed);
 
                 if (!bColoredBitmap)
                 {
@@ -251,7 +258,10 @@ namespace ELSARO
             catch (Exception)
             {
                 // Any failure, including the typed exception from the transform, is replaced here
-                // by a generic ErrorException, so the original code is lost.
+                // by a generic ErrorException, so the original code is lost. The bitmap, if made, is
+                // disposed so its memory is not held until garbage collection.
+                if (bitmap != null)
+                    bitmap.Dispose();
                 ThrowBGAPI2Exception.start((int)ELSARO.Result.ERROR, "Could not create bitmap.", MethodInfo.GetCurrentMethod().ToString());
                 // Never reached because start always throws; only there to satisfy the compiler.
                 return null;

@@ -28,10 +28,10 @@ namespace ELSARO
 		[DllImport("elsaro_genicam.dll")]		private static extern int	ELSARO_Interface_CreateDevice				(IntPtr pInterface, StringBuilder sDeviceID, ref IntPtr ppDevice);
 		[DllImport("elsaro_genicam.dll")]		private static extern int	ELSARO_System_GetInterface					(IntPtr pSystem, uint iIndex, ref IntPtr pphIface);//!<Get an interface of a system
 		/// <summary>
-		/// The finalizer calls Dispose directly; Dispose catches errors from Close, so nothing
-		/// escapes here.
+		/// The finalizer passes false, so Close, which touches the device objects, never runs on the
+		/// finalizer thread.
 		/// </summary>
-		~Interface() {Dispose(true);}
+		~Interface() {Dispose(false);}
 		public void							Open()
 		{	
 			int iRetVal;

@@ -131,16 +131,21 @@ namespace ELSARO
 
         /// <summary>
         /// Native release happens here, not in Dispose, so the handle lives until garbage
-        /// collection. If the release fails, the exception is raised on the finalizer thread and
-        /// Dispose(true) is not reached.
+        /// collection. A failed release is swallowed, because an exception that leaves a
+        /// finalizer ends the process.
         /// </summary>
         ~Polarizer()
         {
             int nBGAPIError = ELSARO_Polarizer_Release(mpPolarizer);
-            if (nBGAPIError != 0)
+            try
             {
-                ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                if (nBGAPIError != 0)
+                {
+                    ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                }
             }
+            catch (Exception)
+            { }
 
             Dispose(true);
         }

@@ -20,9 +20,9 @@ namespace ELSARO
 
         /// <summary>
         /// Holds the producer path that was in effect before CreateInstanceFromPath changed it.
-        /// ReleaseInstance restores it, but only when it is not empty.
+        /// ReleaseInstance restores it, an empty one too; null means none is saved.
         /// </summary>
-        private static string sEnv = string.Empty;
+        private static string sEnv = null;
         /// <summary>
         /// When empty, Refresh scans the default locations; otherwise it scans only this folder.
         /// </summary>
@@ -227,7 +227,7 @@ namespace ELSARO
             {
                 // The previous path is saved only while none is saved. A second call would otherwise
                 // save this wrapper's own path as the one to restore; ReleaseInstance clears it.
-                if (sEnv == string.Empty)
+                if (sEnv == null)
                 {
                     sEnv = SystemList.getEnviromentPath();
                 }
@@ -254,10 +254,10 @@ namespace ELSARO
                     // emptied list.
                     instance.Clear();
 
-                    if (sEnv != string.Empty)
+                    if (sEnv != null)
                     {
                         SystemList.setEnviromentPath(sEnv);
-                        sEnv = string.Empty;
+                        sEnv = null;
                     }
                     producer_path_ = "";
                 }
