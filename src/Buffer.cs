@@ -801,11 +801,11 @@ namespace ELSARO
 			IntPtr node = new global::System.IntPtr(0);
 			int res = 0;
 
-			// A zero handle means no native buffer exists, so the call fails early with -1002
-			// instead of passing a null handle to native code.
+			// A zero handle means no native buffer exists, so the call fails early with
+			// NOT_INITIALIZED instead of passing a null handle to native code.
 			if (mpBuffer == global::System.IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
 			}
 
@@ -830,7 +830,7 @@ namespace ELSARO
 
 			if (mpBuffer == global::System.IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 
 			if ((res = ELSARO_Buffer_GetNodeTree(mpBuffer, ref pNodeMap)) != 0)
@@ -851,7 +851,7 @@ namespace ELSARO
 
 			if (mpBuffer == global::System.IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not valid", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
 			}
 
 			if ((res = ELSARO_Buffer_GetNodeList(mpBuffer, ref pNodeMap)) != 0)

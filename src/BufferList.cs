@@ -112,7 +112,7 @@ namespace ELSARO
             }
             catch (global::System.ArgumentNullException)
             {
-                ThrowBGAPI2Exception.start((int)ELSARO.Result.INVALID_PARAMETER, "Null value was passed", "BufferList.find");
+                ThrowBGAPI2Exception.start(ELSARO.Result.INVALID_PARAMETER, "Null value was passed", "BufferList.find");
             }
 
             return buffer;
@@ -129,7 +129,7 @@ namespace ELSARO
             // Every native call below follows one pattern: a non-zero result is mapped to a typed
             // exception carrying the native library's last error text. mpDataStream must be set
             // before any of them, or a NullReferenceException is thrown instead.
-            if ((ret = ELSARO_DataStream_FlushInputToOutputQueue(mpDataStream.getInternalPtr())) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_FlushInputToOutputQueue(mpDataStream.getInternalPtr())) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -144,7 +144,7 @@ namespace ELSARO
         {
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_FlushAllToInputQueue(mpDataStream.getInternalPtr())) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_FlushAllToInputQueue(mpDataStream.getInternalPtr())) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -158,7 +158,7 @@ namespace ELSARO
         {
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_FlushUnqueuedToInputQueue(mpDataStream.getInternalPtr())) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_FlushUnqueuedToInputQueue(mpDataStream.getInternalPtr())) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -171,7 +171,7 @@ namespace ELSARO
         {
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_DiscardOutputBuffers(mpDataStream.getInternalPtr())) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_DiscardOutputBuffers(mpDataStream.getInternalPtr())) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -184,7 +184,7 @@ namespace ELSARO
         {
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_DiscardAllBuffers(mpDataStream.getInternalPtr())) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_DiscardAllBuffers(mpDataStream.getInternalPtr())) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -225,7 +225,7 @@ namespace ELSARO
 
             // The native buffer is revoked first; the managed entry is dropped only after that
             // succeeds, so a failed revoke leaves the list unchanged.
-            if ((ret = ELSARO_DataStream_RevokeBuffer(mpDataStream.getInternalPtr(), bufferPtr, ref ppPrivate)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_RevokeBuffer(mpDataStream.getInternalPtr(), bufferPtr, ref ppPrivate)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -336,7 +336,7 @@ namespace ELSARO
             UInt64 numDelivered = 0;
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_GetNumDelivered(mpDataStream.getInternalPtr(), ref numDelivered)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_GetNumDelivered(mpDataStream.getInternalPtr(), ref numDelivered)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -354,7 +354,7 @@ namespace ELSARO
             UInt64 numUnderrun = 0;
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_GetNumUnderrun(mpDataStream.getInternalPtr(), ref numUnderrun)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_GetNumUnderrun(mpDataStream.getInternalPtr(), ref numUnderrun)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -371,7 +371,7 @@ namespace ELSARO
             UInt64 numAnnounced = 0;
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_GetNumAnnounced(mpDataStream.getInternalPtr(), ref numAnnounced)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_GetNumAnnounced(mpDataStream.getInternalPtr(), ref numAnnounced)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -388,7 +388,7 @@ namespace ELSARO
             UInt64 numQueued = 0;
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_GetNumQueued(mpDataStream.getInternalPtr(), ref numQueued)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_GetNumQueued(mpDataStream.getInternalPtr(), ref numQueued)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -406,7 +406,7 @@ namespace ELSARO
             UInt64 numAwaitDelivery = 0;
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_GetNumAwaitDelivery(mpDataStream.getInternalPtr(), ref numAwaitDelivery)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_GetNumAwaitDelivery(mpDataStream.getInternalPtr(), ref numAwaitDelivery)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -423,7 +423,7 @@ namespace ELSARO
             UInt64 numStarted = 0;
             int ret = 0;
 
-            if ((ret = ELSARO_DataStream_GetNumStarted(mpDataStream.getInternalPtr(), ref numStarted)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_DataStream_GetNumStarted(mpDataStream.getInternalPtr(), ref numStarted)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }

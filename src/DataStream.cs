@@ -59,8 +59,8 @@ namespace ELSARO
                     }
                 }
 
-                // Zeroing the handle makes GetNode, GetNodeTree and GetNodeList fail with -1002
-                // rather than pass a released handle to the native library.
+                // Zeroing the handle makes GetNode, GetNodeTree and GetNodeList fail with
+                // NOT_INITIALIZED rather than pass a released handle to the native library.
                 mpDataStream = global::System.IntPtr.Zero;
                 isDisposed = true;
             }
@@ -78,12 +78,12 @@ namespace ELSARO
             int retVal = 0;
             if (mpDataStream == global::System.IntPtr.Zero)
             {
-                // -1002 is the code reported when the native handle is zero, for example after
-                // disposal.
-                ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                // NOT_INITIALIZED is the code reported when the native handle is zero, for example
+                // after disposal.
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             retVal = ELSARO_DataStream_GetNode(mpDataStream, new StringBuilder(name), ref pNewNode);
-            if (retVal != (int)Result.SUCCESS)
+            if (retVal != Result.SUCCESS)
             {
                 // The message is taken from the library's last error, read right after the failed
                 // call.
@@ -98,10 +98,10 @@ namespace ELSARO
             int retVal = 0;
             if (mpDataStream == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             retVal = ELSARO_DataStream_GetNodeTree(mpDataStream, ref pNewNodeMap);
-            if (retVal != (int)Result.SUCCESS)
+            if (retVal != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -114,10 +114,10 @@ namespace ELSARO
             int retVal = 0;
             if (mpDataStream == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             retVal = ELSARO_DataStream_GetNodeList(mpDataStream, ref pNewNodeMap);
-            if (retVal != (int)Result.SUCCESS)
+            if (retVal != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -172,7 +172,7 @@ namespace ELSARO
         public void Open()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_Open(mpDataStream)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_Open(mpDataStream)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -224,7 +224,7 @@ namespace ELSARO
                 myBufferList.RemoveAll();
             }
             int hr = 0;
-            if ((hr = ELSARO_DataStream_Close(mpDataStream)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_Close(mpDataStream)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -244,7 +244,7 @@ namespace ELSARO
         public void StartAcquisition(UInt64 iNumToAcquire)
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_StartAcquisition(mpDataStream, iNumToAcquire)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_StartAcquisition(mpDataStream, iNumToAcquire)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -253,7 +253,7 @@ namespace ELSARO
         public void StartAcquisition()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_StartAcquisitionContinuous(mpDataStream)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_StartAcquisitionContinuous(mpDataStream)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -265,7 +265,7 @@ namespace ELSARO
         public void StopAcquisition()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_StopAcquisition(mpDataStream)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_StopAcquisition(mpDataStream)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -274,7 +274,7 @@ namespace ELSARO
         public void AbortAcquisition()
         {
             int hr = 0;
-            if ((hr = ELSARO_DataStream_AbortAcquisition(mpDataStream)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_AbortAcquisition(mpDataStream)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -285,7 +285,7 @@ namespace ELSARO
             ulong LSize;
             LSize = 0;
             int hr = 0;
-            if ((hr = ELSARO_DataStream_GetPayloadSize(mpDataStream, ref LSize)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_GetPayloadSize(mpDataStream, ref LSize)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -297,7 +297,7 @@ namespace ELSARO
             bool lFlag;
             lFlag = false;
             int hr = 0;
-            if ((hr = ELSARO_DataStream_GetIsGrabbing(mpDataStream, ref lFlag)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_GetIsGrabbing(mpDataStream, ref lFlag)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -309,7 +309,7 @@ namespace ELSARO
             bool lFlag;
             lFlag = false;
             int hr = 0;
-            if ((hr = ELSARO_DataStream_GetDefinesPayloadSize(mpDataStream, ref lFlag)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_GetDefinesPayloadSize(mpDataStream, ref lFlag)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
@@ -321,13 +321,13 @@ namespace ELSARO
             ulong lSize = 0;
             int hr = 0;
             // Getting required memory size.
-            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, null, ref lSize)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, null, ref lSize)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             // lSize is narrowed to int for the capacity; the length comes from the native library.
             StringBuilder pTLType = new StringBuilder((int)lSize);
-            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, pTLType, ref lSize)) != (int)Result.SUCCESS)
+            if ((hr = ELSARO_DataStream_GetTLType(mpDataStream, pTLType, ref lSize)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(hr, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }

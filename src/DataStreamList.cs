@@ -89,7 +89,7 @@ namespace ELSARO
             uint iNumDataStreams = 0;
             // There is no native update call, unlike the other lists; the count is read directly
             // from the device, so mpDevice must be set.
-            if ((iReturn = ELSARO_Device_GetNumDataStreams(mpDevice.getInternalPtr(), ref iNumDataStreams)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_Device_GetNumDataStreams(mpDevice.getInternalPtr(), ref iNumDataStreams)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -98,7 +98,7 @@ namespace ELSARO
             {
                 // Despite its name, this variable holds a datastream handle.
                 global::System.IntPtr pDevice = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_Device_GetDataStream(mpDevice.getInternalPtr(), i, ref pDevice)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_Device_GetDataStream(mpDevice.getInternalPtr(), i, ref pDevice)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -109,13 +109,13 @@ namespace ELSARO
             foreach (var pStream in pHandleList)
             {
                 ulong iSize = 0;
-                if ((iReturn = ELSARO_DataStream_GetID(pStream, null, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_DataStream_GetID(pStream, null, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
-                if ((iReturn = ELSARO_DataStream_GetID(pStream, sId, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_DataStream_GetID(pStream, sId, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -164,8 +164,8 @@ namespace ELSARO
             try
             {
                 ELSARO.DataStream value = null;
-                // A null id raises ArgumentNullException here, which is rethrown as error -1009. A
-                // miss returns a default pair.
+                // A null id raises ArgumentNullException here, which is rethrown as
+                // INVALID_PARAMETER. A miss returns a default pair.
                 if (mDatastreamList.TryGetValue(id, out value))
                 {
                     kvp = new KeyValuePair<string, ELSARO.DataStream>(id, value);
@@ -173,7 +173,7 @@ namespace ELSARO
             }
             catch (global::System.ArgumentNullException )
             {
-                ThrowBGAPI2Exception.start(-1009, "Null value was passed", "DataStreamList.find");
+                ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Null value was passed", "DataStreamList.find");
             }
 
             return (kvp);

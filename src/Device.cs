@@ -1092,11 +1092,11 @@ namespace ELSARO
         {
             IntPtr mpNodePtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
-            // A zero handle is caught here before the native call and reported with code -1002 and
-            // a message that names the requested node.
+            // A zero handle is caught here before the native call and reported with
+            // NOT_INITIALIZED and a message that names the requested node.
             if (mpDevice == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened.", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened.", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             // The name is passed to the native call as a StringBuilder. The returned pointer is
             // wrapped in a new Node object on every call and is not cached.
@@ -1111,12 +1111,12 @@ namespace ELSARO
         {
             IntPtr mpNodeMapPtr = new global::System.IntPtr(0);
             int bgapi2Return = 0;
-            // The tree and list getters check for a zero handle with code -1002 in the same way.
-            // The remote and update getters below make no such check and pass the handle through
-            // as it is.
+            // The tree and list getters check for a zero handle with NOT_INITIALIZED in the same
+            // way. The remote and update getters below make no such check and pass the handle
+            // through as it is.
             if (mpDevice == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             if ((bgapi2Return = ELSARO_Device_GetNodeTree(mpDevice, ref mpNodeMapPtr)) != 0)
             {
@@ -1131,7 +1131,7 @@ namespace ELSARO
             int bgapi2Return = 0;
             if (mpDevice == global::System.IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
             if ((bgapi2Return = ELSARO_Device_GetNodeList(mpDevice, ref mpNodeMapPtr)) != 0)
             {

@@ -336,12 +336,12 @@ public void RegisterDeviceEvent( EventMode eventMode )
 // Relies on EventMode values being ordered with UNREGISTERED lowest and EVENT_HANDLER highest.
 if ((EventMode.UNREGISTERED > eventMode) || (EventMode.EVENT_HANDLER < eventMode))
 {
-ThrowBGAPI2Exception.start( -1009, "The input EventMode is out of range.", MethodBase.GetCurrentMethod().ToString() );
+ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "The input EventMode is out of range.", MethodBase.GetCurrentMethod().ToString() );
 }
 
 if (mIsOpen == false)
 {
-ThrowBGAPI2Exception.start( (Int32)Result.NOT_INITIALIZED , "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString() );
+ThrowBGAPI2Exception.start( Result.NOT_INITIALIZED , "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString() );
 }
 
 // Asking for the mode already active returns early, so the native mode is not set again and no
@@ -406,7 +406,7 @@ public void UnregisterDeviceEvent()
 {
 if (mIsOpen == false)
 {
-ThrowBGAPI2Exception.start(((Int32)Result.NOT_INITIALIZED), "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString());
+ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString());
 }
 
 // Stops the worker before turning the native mode off, so the worker is not blocked in
@@ -459,12 +459,12 @@ public bool GetDeviceEvent(ref DeviceEvent dEvent, ulong iTimeout)
 // dEvent must hold a native event; the SDK overwrites it in place on each fetch.
 Int32 bgapi2Error = ELSARO_Device_GetDeviceEvent(mBgapiBaseObj, dEvent.getInternalPtr(), iTimeout);
 // Timeout and abort return false instead of throwing, so callers can keep polling.
-if (bgapi2Error == (Int32)Result.TIMEOUT)
+if (bgapi2Error == Result.TIMEOUT)
 {
 // everything is fine, but we just timed out
 return false;
 }
-else if (bgapi2Error == (Int32)Result.ABORT)
+else if (bgapi2Error == Result.ABORT)
 {
 // everything is fine, but get registration was canceled
 return false;
@@ -487,7 +487,7 @@ public void RegisterDeviceEventHandler(DeviceEventHandler pDevEvenHandler)
 {
 if (null == pDevEvenHandler)
 {
-ThrowBGAPI2Exception.start((Int32)Result.INVALID_PARAMETER, "Invalid EventHandler argument passed", MethodBase.GetCurrentMethod().ToString());
+ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Invalid EventHandler argument passed", MethodBase.GetCurrentMethod().ToString());
 }
 
 // Adding the same handler twice makes it run twice for each event.

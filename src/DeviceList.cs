@@ -93,14 +93,14 @@ namespace ELSARO
 
             // mpInterface must be assigned before Refresh. The native side creates no devices
             // unless that interface is open.
-            if ((iReturn = ELSARO_Interface_UpdateDeviceList(mpInterface.getInternalPtr(), ref pbChanged, iTimeout)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_Interface_UpdateDeviceList(mpInterface.getInternalPtr(), ref pbChanged, iTimeout)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
 
 
             uint iNumDevices = 0;
-            if ((iReturn = ELSARO_Interface_GetNumDevices(mpInterface.getInternalPtr(), ref iNumDevices)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_Interface_GetNumDevices(mpInterface.getInternalPtr(), ref iNumDevices)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -108,7 +108,7 @@ namespace ELSARO
             for (uint i = 0; i < iNumDevices; i++)
             {
                 global::System.IntPtr pDevice = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_Interface_GetDevice(mpInterface.getInternalPtr(), i, ref pDevice)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_Interface_GetDevice(mpInterface.getInternalPtr(), i, ref pDevice)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -119,13 +119,13 @@ namespace ELSARO
             foreach (var pdev in pHandleList)
             {
                 ulong iSize = 0;
-                if ((iReturn = ELSARO_Device_GetID(pdev, null, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_Device_GetID(pdev, null, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
-                if ((iReturn = ELSARO_Device_GetID(pdev, sId, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_Device_GetID(pdev, sId, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -174,8 +174,8 @@ namespace ELSARO
             try
             {
                 ELSARO.Device value = null;
-                // A null id throws inside TryGetValue and is reported as error -1009; an unknown
-                // id gives a default pair with a null value.
+                // A null id throws inside TryGetValue and is reported as INVALID_PARAMETER; an
+                // unknown id gives a default pair with a null value.
                 if (mDeviceList.TryGetValue(id, out value))
                 {
                     kvp = new KeyValuePair<string, ELSARO.Device>(id, value);
@@ -183,7 +183,7 @@ namespace ELSARO
             }
             catch (global::System.ArgumentNullException )
             {
-                ThrowBGAPI2Exception.start(-1009, "Null value was passed", "DeviceList.find");
+                ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Null value was passed", "DeviceList.find");
             }
 
             return (kvp);

@@ -117,7 +117,7 @@ if (0 != (bgapi2Error = ELSARO_PnPEvent_GetSerialNumber(mpInternalEvent, null, r
 {
 // A missing serial number gives an empty string instead of an exception; every other error code
 // throws.
-if (bgapi2Error == -0x3f6) // this means that the parameter is not available
+if (bgapi2Error == Result.NOT_AVAILABLE) // this means that the parameter is not available
 {
 return "";
 }
@@ -288,12 +288,12 @@ public void RegisterPnPEvent( EventMode eventMode )
 // value outside that span throws.
 if ((EventMode.UNREGISTERED > eventMode) || (EventMode.EVENT_HANDLER < eventMode))
 {
-ThrowBGAPI2Exception.start( -1009, "The input EventMode is out of range.", MethodBase.GetCurrentMethod().ToString() );
+ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "The input EventMode is out of range.", MethodBase.GetCurrentMethod().ToString() );
 }
 
 if (mIsOpen == false)
 {
-ThrowBGAPI2Exception.start( (Int32)Result.NOT_INITIALIZED , "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString() );
+ThrowBGAPI2Exception.start( Result.NOT_INITIALIZED , "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString() );
 }
 
 // Asking for the mode already active returns early, so the native mode is not set again and no
@@ -359,7 +359,7 @@ public void UnregisterPnPEvent()
 {
 if (mIsOpen == false)
 {
-ThrowBGAPI2Exception.start(((Int32)Result.NOT_INITIALIZED), "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString());
+ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "The event interface is not initialized. Possibly the object is not opened", MethodBase.GetCurrentMethod().ToString());
 }
 
 // Stops the worker before turning the native mode off, so the worker is no longer blocked in
@@ -415,12 +415,12 @@ public bool GetPnPEvent(ref PnPEvent pnpEvent, ulong iTimeout)
 Int32 bgapi2Error = ELSARO_Interface_GetPnPEvent(mBgapiBaseObj, pnpEvent.getInternalPtr(), iTimeout);
 // Timeout and abort both return false without throwing, so polling loops can tell "no event" from
 // a real failure.
-if (bgapi2Error == (Int32)Result.TIMEOUT)
+if (bgapi2Error == Result.TIMEOUT)
 {
 // everything is fine, but we just timed out
 return false;
 }
-else if (bgapi2Error == (Int32)Result.ABORT)
+else if (bgapi2Error == Result.ABORT)
 {
 // everything is fine, but get registration was canceled
 return false;
@@ -443,7 +443,7 @@ public void RegisterPnPEventHandler(PnPEventHandler pEventHandler)
 {
 if (null == pEventHandler)
 {
-ThrowBGAPI2Exception.start((Int32)Result.INVALID_PARAMETER, "Invalid EventHandler argument passed", MethodBase.GetCurrentMethod().ToString());
+ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Invalid EventHandler argument passed", MethodBase.GetCurrentMethod().ToString());
 }
 
 // Adding the same handler twice makes it run twice for each event.

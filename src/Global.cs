@@ -51,7 +51,7 @@ namespace ELSARO
             //
             // first call to get size of string 
             //
-            if ((ret = ELSARO_GetLastError(ref errorcode, null, ref size)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_GetLastError(ref errorcode, null, ref size)) != ELSARO.Result.SUCCESS)
             {
                 // The first call with a null buffer only fills in the required size.
                 return "Error in " + MethodInfo.GetCurrentMethod().ToString();
@@ -61,7 +61,7 @@ namespace ELSARO
             // second call to get the error message
             //
             StringBuilder sb = new StringBuilder((int)size);
-            if ((ret = ELSARO_GetLastError(ref errorcode, sb, ref size)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_GetLastError(ref errorcode, sb, ref size)) != ELSARO.Result.SUCCESS)
             {
                 // size is cast to int; a size above Int32.MaxValue would overflow the capacity.
                 return "Error in " + MethodInfo.GetCurrentMethod().ToString();
@@ -78,7 +78,7 @@ namespace ELSARO
             // 
             // first call to get size of string 
             //
-            if ((ret = ELSARO_GetLastError(ref iErrorCode, null, ref size)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_GetLastError(ref iErrorCode, null, ref size)) != ELSARO.Result.SUCCESS)
             {
                 // A fixed text instead of another GetLastError call, which would recurse.
                 ThrowBGAPI2Exception.start(ret, "Error in " + MethodInfo.GetCurrentMethod().ToString(), MethodInfo.GetCurrentMethod().ToString());
@@ -89,7 +89,7 @@ namespace ELSARO
             //
             StringBuilder sb = new StringBuilder((int)size);
 
-            if ((ret = ELSARO_GetLastError(ref iErrorCode, sb, ref size)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_GetLastError(ref iErrorCode, sb, ref size)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, "Error in " + MethodInfo.GetCurrentMethod().ToString(), MethodInfo.GetCurrentMethod().ToString());
             }

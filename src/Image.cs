@@ -300,11 +300,11 @@ namespace ELSARO
             IntPtr node_map = new IntPtr(0);
             int nBGAPIError = 0;
 
-            // The -1002 code and message are raised locally, without a native call, when no native
-            // image handle is held.
+            // The NOT_INITIALIZED code and message are raised locally, without a native call, when
+            // no native image handle is held.
             if (mpImage == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodetree is not available, because the node interface is not initialized.",
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized.",
                 global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
@@ -327,7 +327,7 @@ namespace ELSARO
 
             if (mpImage == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start(-1002, "Nodelist is not available, because the node interface is not initialized",
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized",
                 global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 

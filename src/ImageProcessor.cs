@@ -83,7 +83,7 @@ namespace ELSARO
             IntPtr pImgProc = new IntPtr(0);
             int ret = 0;
 
-            if ((ret = ELSARO_CreateImageProcessor(ref pImgProc)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_CreateImageProcessor(ref pImgProc)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             } 
@@ -115,13 +115,13 @@ namespace ELSARO
 
             // Two-step query: first a null buffer returns the needed size, then a buffer of that
             // capacity receives the text.
-            if ((ret = ELSARO_ImageProcessor_GetVersion(mpImageProcessor, null, ref iSize)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_ImageProcessor_GetVersion(mpImageProcessor, null, ref iSize)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
 
             StringBuilder sb = new StringBuilder((int)iSize);
-            if ((ret = ELSARO_ImageProcessor_GetVersion(mpImageProcessor, sb, ref iSize)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_ImageProcessor_GetVersion(mpImageProcessor, sb, ref iSize)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -138,7 +138,7 @@ namespace ELSARO
             IntPtr pImage = new IntPtr(0);
             int ret = ELSARO_ImageProcessor_CreateEmptyImage(mpImageProcessor, ref pImage);
 
-            if (ret != (int)ELSARO.Result.SUCCESS)
+            if (ret != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -161,7 +161,7 @@ namespace ELSARO
             StringBuilder sfeatureName = new StringBuilder(pixelformat);
             int ret = 0;
 
-            if ((ret = ELSARO_ImageProcessor_CreateImage(mpImageProcessor, width, height, sfeatureName, pBuffer, uBufferSize, ref pImage)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_ImageProcessor_CreateImage(mpImageProcessor, width, height, sfeatureName, pBuffer, uBufferSize, ref pImage)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -186,7 +186,7 @@ namespace ELSARO
                 mpImageProcessor, 
                 imageSource.getInternalPtr(),
                 sfeatureName, 
-                ref pImage)) != (int)ELSARO.Result.SUCCESS)
+                ref pImage)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -243,7 +243,7 @@ namespace ELSARO
                     int ret = ELSARO_ImageProcessor_TransformImageToBuffer(mpImageProcessor, image.getInternalPtr(),
                         new StringBuilder(bColoredBitmap ? "BGR8" : "Mono8"), bmpData.Scan0, (UInt64)(bmpData.Stride * bmpData.Height));
 
-                    if (ret != (int)ELSARO.Result.SUCCESS)
+                    if (ret != ELSARO.Result.SUCCESS)
                     {
                         ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
                     }
@@ -262,7 +262,7 @@ namespace ELSARO
                 // disposed so its memory is not held until garbage collection.
                 if (bitmap != null)
                     bitmap.Dispose();
-                ThrowBGAPI2Exception.start((int)ELSARO.Result.ERROR, "Could not create bitmap.", MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(ELSARO.Result.ERROR, "Could not create bitmap.", MethodInfo.GetCurrentMethod().ToString());
                 // Never reached because start always throws; only there to satisfy the compiler.
                 return null;
             }
@@ -288,11 +288,11 @@ namespace ELSARO
                 {
                     int ret = 0;
 
-                    if ((ret = ELSARO_ReleaseImageProcessor(this.mpImageProcessor)) != (int)ELSARO.Result.SUCCESS)
+                    if ((ret = ELSARO_ReleaseImageProcessor(this.mpImageProcessor)) != ELSARO.Result.SUCCESS)
                     {
                         // NOT_INITIALIZED is ignored so disposal succeeds when the native library
                         // has already shut down.
-                        if(ret != (int)ELSARO.Result.NOT_INITIALIZED)
+                        if(ret != ELSARO.Result.NOT_INITIALIZED)
                         {
                             ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
                         }
@@ -317,9 +317,9 @@ namespace ELSARO
             // A zero handle is reported as NOT_INITIALIZED before any native call.
             if (this.mpImageProcessor == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)ELSARO.Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized.", MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(ELSARO.Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized.", MethodInfo.GetCurrentMethod().ToString());
             }
-            if ((ret = ELSARO_ImageProcessor_GetNodeTree(this.mpImageProcessor, ref pNodeMap)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_ImageProcessor_GetNodeTree(this.mpImageProcessor, ref pNodeMap)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -338,9 +338,9 @@ namespace ELSARO
 
             if (this.mpImageProcessor == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)ELSARO.Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized", MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(ELSARO.Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized", MethodInfo.GetCurrentMethod().ToString());
             }
-            if ((ret = ELSARO_ImageProcessor_GetNodeList(mpImageProcessor, ref pNodeMap)) != (int)ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_ImageProcessor_GetNodeList(mpImageProcessor, ref pNodeMap)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }

@@ -35,7 +35,7 @@ namespace ELSARO
 		public void							Open()
 		{	
 			int iRetVal;
-			if((iRetVal = ELSARO_Interface_Open(mpInterface)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_Open(mpInterface)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -68,7 +68,7 @@ namespace ELSARO
 
 			int iRetVal;
 			// On failure the exception leaves IsOpen true and the node map caches untouched.
-			if((iRetVal = ELSARO_Interface_Close(mpInterface)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_Close(mpInterface)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -141,11 +141,11 @@ namespace ELSARO
 			int iRetVal;
 			if(mpInterface == IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened.", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Node '" + name + "' is not available, because the node interface is not initialized. Possibly the object is not opened.", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			// The node name is handed to the native lookup; an unknown name comes back as a
 			// nonzero code and is thrown.
-			if((iRetVal = ELSARO_Interface_GetNode(mpInterface, new StringBuilder(name), ref pNode)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetNode(mpInterface, new StringBuilder(name), ref pNode)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -157,9 +157,9 @@ namespace ELSARO
 			int iRetVal;
 			if(mpInterface == IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
-			if((iRetVal = ELSARO_Interface_GetNodeTree(mpInterface, ref pNodeTree)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetNodeTree(mpInterface, ref pNodeTree)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -171,9 +171,9 @@ namespace ELSARO
 			int iRetVal;
 			if(mpInterface == IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
-			if((iRetVal = ELSARO_Interface_GetNodeList(mpInterface, ref pNodeList)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetNodeList(mpInterface, ref pNodeList)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -185,14 +185,14 @@ namespace ELSARO
 			int iRetVal;
 			// Unlike the other getters, no zero-handle check is made here before calling the
 			// native library.
-			if((iRetVal = ELSARO_Interface_GetDisplayName(mpInterface, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetDisplayName(mpInterface, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			// The length from the first call sizes the buffer for the second; for example 20 gives
 			// capacity 20.
 			StringBuilder pDisplayName = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_Interface_GetDisplayName(mpInterface, pDisplayName, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetDisplayName(mpInterface, pDisplayName, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -202,12 +202,12 @@ namespace ELSARO
 		{
 			ulong iStringSize = 0;
 			int iRetVal;
-			if((iRetVal = ELSARO_Interface_GetTLType(mpInterface, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetTLType(mpInterface, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pTLType = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_Interface_GetTLType(mpInterface, pTLType, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetTLType(mpInterface, pTLType, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -218,7 +218,7 @@ namespace ELSARO
 		{
 			uint iNumDevices = 0;
 			int iRetVal;
-			if((iRetVal = ELSARO_Interface_GetNumDevices(mpInterface, ref iNumDevices)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_GetNumDevices(mpInterface, ref iNumDevices)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -232,7 +232,7 @@ namespace ELSARO
 		{
 			Boolean pbChanged = false;
 			int iRetVal;
-			if((iRetVal = ELSARO_Interface_UpdateDeviceList(mpInterface, ref pbChanged, iTimeout)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_Interface_UpdateDeviceList(mpInterface, ref pbChanged, iTimeout)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}

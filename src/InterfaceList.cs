@@ -94,13 +94,13 @@ namespace ELSARO
 
             // mpSystem must be set by the owner before Refresh; a null mpSystem throws
             // NullReferenceException.
-            if ((iReturn = ELSARO_System_UpdateInterfaceList(mpSystem.getInternalPtr(), ref pbChanged, iTimeout)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_System_UpdateInterfaceList(mpSystem.getInternalPtr(), ref pbChanged, iTimeout)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
 
             uint iNumIfaces = 0;
-            if ((iReturn = ELSARO_System_GetNumInterfaces(mpSystem.getInternalPtr(), ref iNumIfaces)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_System_GetNumInterfaces(mpSystem.getInternalPtr(), ref iNumIfaces)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -108,7 +108,7 @@ namespace ELSARO
             for (uint i = 0; i < iNumIfaces; i++)
             {
                 global::System.IntPtr pIface = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_System_GetInterface(mpSystem.getInternalPtr(), i, ref pIface)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_System_GetInterface(mpSystem.getInternalPtr(), i, ref pIface)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -119,13 +119,13 @@ namespace ELSARO
             foreach (var pInterface in pHandleList)
             {
                 ulong iSize = 0;
-                if ((iReturn = ELSARO_Interface_GetID(pInterface, null, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_Interface_GetID(pInterface, null, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
-                if ((iReturn = ELSARO_Interface_GetID(pInterface, sId, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_Interface_GetID(pInterface, sId, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -175,8 +175,8 @@ namespace ELSARO
            try
            {
                ELSARO.Interface value = null;
-               // A null id makes TryGetValue throw; that becomes error -1009. A missing id yields
-               // a default pair with null key and value.
+               // A null id makes TryGetValue throw; that becomes INVALID_PARAMETER. A missing id
+               // yields a default pair with null key and value.
                if (mInterfaceList.TryGetValue(id, out value))
                {
                    kvp = new KeyValuePair<string, ELSARO.Interface>(id, value);
@@ -184,7 +184,7 @@ namespace ELSARO
            }
            catch (global::System.ArgumentNullException )
            {
-               ThrowBGAPI2Exception.start(-1009, "Null value was passed", "InterfaceList.find");
+               ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Null value was passed", "InterfaceList.find");
            }
            return (kvp);
        }

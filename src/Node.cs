@@ -511,7 +511,7 @@ namespace ELSARO
 					}
 				else
 					{
-					ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interfaces are IInteger, IFloat, IString and IBoolean.", "ELSARO.Node.Value.get");
+					ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interfaces are IInteger, IFloat, IString and IBoolean.", "ELSARO.Node.Value.get");
 					}
 				}
 			}
@@ -532,7 +532,7 @@ namespace ELSARO
 					default:
 						// The return after the throw only satisfies the compiler, on the
 						// assumption that start always throws.
-						ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interfaces are IInteger and IFloat.", "ELSARO.Node.Min.get");
+						ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interfaces are IInteger and IFloat.", "ELSARO.Node.Min.get");
 						return null;
 					}
 				}
@@ -549,7 +549,7 @@ namespace ELSARO
 					case "IFloat":
 						return (Node.SmartValue)GetDoubleMax();
 					default:
-						ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interfaces are IInteger and IFloat.", "ELSARO.Node.Max.get");
+						ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interfaces are IInteger and IFloat.", "ELSARO.Node.Max.get");
 						return null;
 					}
 				}
@@ -576,7 +576,7 @@ namespace ELSARO
 					case "IFloat":
 						return (Node.SmartValue)GetDoubleInc();
 					default:
-						ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interface is IInteger and IFloat.", "ELSARO.Node.Inc.get");
+						ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interface is IInteger and IFloat.", "ELSARO.Node.Inc.get");
 						return null;
 					}
 				}
@@ -602,7 +602,7 @@ namespace ELSARO
 					case "IEnumeration":
 						return (Node.SmartValue)GetValueInt();
 					default:
-						ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interfaces are IEnumeration.", "ELSARO.Node.Value.get");
+						ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interfaces are IEnumeration.", "ELSARO.Node.Value.get");
 						return null;
 					}
 				}
@@ -619,7 +619,7 @@ namespace ELSARO
 					}
 				else
 					{
-					ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interfaces are IEnumeration.", "ELSARO.Node.Value.get");
+					ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interfaces are IEnumeration.", "ELSARO.Node.Value.get");
 					}
 				}
 			}
@@ -647,7 +647,7 @@ namespace ELSARO
 					case "IRegister":
 						return (Node.SmartValue)GetLength();
 					default:
-						ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interface is IRegister.", "ELSARO.Node.Length.get");
+						ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interface is IRegister.", "ELSARO.Node.Length.get");
 						return null;
 					}
 				}
@@ -664,7 +664,7 @@ namespace ELSARO
 						// properties stay distinct.
 						return (Node.SmartValue)getAddress();
 					default:
-						ThrowBGAPI2Exception.start(-1009, "Node has invalid Interface. Valid Interface is IRegister.", "ELSARO.Node.Address.get");
+						ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interface is IRegister.", "ELSARO.Node.Address.get");
 						return null;
 					}
 				}

@@ -96,7 +96,7 @@ namespace ELSARO
 			// before the field is assigned.
 			IntPtr pSystem = new IntPtr(0);	
 			int iRetVal;
-			if((iRetVal = ELSARO_LoadSystemFromPath(new StringBuilder(filepath), ref pSystem)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_LoadSystemFromPath(new StringBuilder(filepath), ref pSystem)) != Result.SUCCESS)
 			{
 				// Throws, so the handle and flags below are set only on a successful load.
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
@@ -106,12 +106,12 @@ namespace ELSARO
 
 			// Same two-step call as SystemList.Add: the id's length first, then the id.
 			ulong iIdSize = 0;
-			if((iRetVal = ELSARO_System_GetID(pSystem, null, ref iIdSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetID(pSystem, null, ref iIdSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pId = new StringBuilder((int)iIdSize);
-			if((iRetVal = ELSARO_System_GetID(pSystem, pId, ref iIdSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetID(pSystem, pId, ref iIdSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -150,7 +150,7 @@ namespace ELSARO
 		{
 			IntPtr pSystem = new IntPtr(0);	
 			int iRetVal;
-			if((iRetVal = ELSARO_System_Open(mpSystem)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_Open(mpSystem)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -180,7 +180,7 @@ namespace ELSARO
 			int iRetVal;
 			// If the native close fails the exception leaves IsOpen true and the cached node maps
 			// in place.
-			if((iRetVal = ELSARO_System_Close(mpSystem)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_Close(mpSystem)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -232,11 +232,11 @@ namespace ELSARO
 				{
 					
 					int iRetVal;
-					if((iRetVal = ELSARO_ReleaseSystem(mpSystem)) != (int)Result.SUCCESS)
+					if((iRetVal = ELSARO_ReleaseSystem(mpSystem)) != Result.SUCCESS)
 					{
 						// A null-pointer result means the native object is already gone, so it is
 						// not reported as an error.
-						if(iRetVal != (int)Result.NOT_INITIALIZED)
+						if(iRetVal != Result.NOT_INITIALIZED)
 							ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 					}
 				}
@@ -256,9 +256,9 @@ namespace ELSARO
 			int iRetVal;
 			if(this.mpSystem == IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
-			if((iRetVal = ELSARO_System_GetNodeTree(mpSystem, ref pNodeTree)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetNodeTree(mpSystem, ref pNodeTree)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -271,9 +271,9 @@ namespace ELSARO
 			int iRetVal;
 			if(this.mpSystem == IntPtr.Zero)
 			{
-				ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+				ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodelist is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
-			if((iRetVal = ELSARO_System_GetNodeList(mpSystem, ref pNodeList)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetNodeList(mpSystem, ref pNodeList)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -286,18 +286,18 @@ namespace ELSARO
 			//# Getting the vendor name for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 			// First call passes no buffer and only asks for the needed length, which is then used
 			// to size the builder for the second call.
-			if((iRetVal = ELSARO_System_GetVendor(mpSystem, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetVendor(mpSystem, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			// The reported size is cast to int; for example a size of 16 allocates a builder with
 			// capacity 16 for the second call.
 			StringBuilder pVendor = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_System_GetVendor(mpSystem, pVendor, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetVendor(mpSystem, pVendor, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -310,14 +310,14 @@ namespace ELSARO
 			//# Getting the Model name for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_GetModel(mpSystem, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetModel(mpSystem, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pModel = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_System_GetModel(mpSystem, pModel, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetModel(mpSystem, pModel, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -330,14 +330,14 @@ namespace ELSARO
 			//# Getting the Version name for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_GetVersion(mpSystem, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetVersion(mpSystem, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pVersion = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_System_GetVersion(mpSystem, pVersion, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetVersion(mpSystem, pVersion, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -350,14 +350,14 @@ namespace ELSARO
 			//Getting the TLType for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_GetTLType(mpSystem, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetTLType(mpSystem, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pTLType = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_System_GetTLType(mpSystem, pTLType, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetTLType(mpSystem, pTLType, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -370,14 +370,14 @@ namespace ELSARO
 			//Getting the FileName for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_GetFileName(mpSystem, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetFileName(mpSystem, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pName = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_System_GetFileName(mpSystem, pName, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetFileName(mpSystem, pName, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -390,14 +390,14 @@ namespace ELSARO
 			//Getting the PathName for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_GetPathName(mpSystem, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetPathName(mpSystem, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pPathName = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_System_GetPathName(mpSystem, pPathName, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetPathName(mpSystem, pPathName, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -410,14 +410,14 @@ namespace ELSARO
 			//Getting the DisplayName for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_GetDisplayName(mpSystem, null, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetDisplayName(mpSystem, null, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
 			StringBuilder pDisplayName = new StringBuilder((int)iStringSize);
-			if((iRetVal = ELSARO_System_GetDisplayName(mpSystem, pDisplayName, ref iStringSize)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetDisplayName(mpSystem, pDisplayName, ref iStringSize)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -430,9 +430,9 @@ namespace ELSARO
 			//Getting the NumInterfaces for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_GetNumInterfaces(mpSystem, ref iNumIfaces)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_GetNumInterfaces(mpSystem, ref iNumIfaces)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}
@@ -450,9 +450,9 @@ namespace ELSARO
 			//Update the interfacelist for the system.
             if (this.mpSystem == IntPtr.Zero)
             {
-                ThrowBGAPI2Exception.start((int)Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "Nodetree is not available, because the node interface is not initialized. Possibly the object is not opened", global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-			if((iRetVal = ELSARO_System_UpdateInterfaceList(mpSystem, ref pbChanged, iTimeout)) != (int)Result.SUCCESS)
+			if((iRetVal = ELSARO_System_UpdateInterfaceList(mpSystem, ref pbChanged, iTimeout)) != Result.SUCCESS)
 			{
 				ThrowBGAPI2Exception.start(iRetVal, ELSARO.Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
 			}

@@ -98,7 +98,7 @@ namespace ELSARO
             {
                 System value = null;
                 // TryGetValue throws ArgumentNullException for a null id. That exception is caught
-                // below and turned into error -1009.
+                // below and turned into INVALID_PARAMETER.
                 if (mSystemList.TryGetValue(id, out value))
                 {
                     kvp = new KeyValuePair<string, System>(id, value);
@@ -107,7 +107,7 @@ namespace ELSARO
             catch (global::System.ArgumentNullException )
             {
                 
-                ThrowBGAPI2Exception.start(-1009, "Null value was passed", "SystemList.find");
+                ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Null value was passed", "SystemList.find");
             }
             
             // When the id is absent, this returns a default pair with a null key and a null value,
@@ -276,7 +276,7 @@ namespace ELSARO
             // fills the buffer.
             iReturn = ELSARO_GetEnv(null, ref iSize);
             
-            if ((iReturn != (int)Result.SUCCESS))
+            if ((iReturn != Result.SUCCESS))
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -285,7 +285,7 @@ namespace ELSARO
             
             iReturn = ELSARO_GetEnv(sEnv, ref iSize);
             
-            if ((iReturn != (int)Result.SUCCESS))
+            if ((iReturn != Result.SUCCESS))
             {
 
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
@@ -302,7 +302,7 @@ namespace ELSARO
         {
             int iReturn = 0;
             StringBuilder sEnv = new StringBuilder(env);
-            if ((iReturn = ELSARO_SetEnv(sEnv)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_SetEnv(sEnv)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -320,7 +320,7 @@ namespace ELSARO
             // used.
             if (producer_path_.Length == 0)
             {
-                if ((iReturn = ELSARO_UpdateSystemList()) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_UpdateSystemList()) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -328,14 +328,14 @@ namespace ELSARO
             else
             {
                 StringBuilder lpath = new StringBuilder(producer_path_);
-                if ((iReturn = ELSARO_UpdateSystemListFromPath(lpath)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_UpdateSystemListFromPath(lpath)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
             }
 
             uint iNumSystems = 0;
-            if ((iReturn = ELSARO_GetNumSystems(ref iNumSystems)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_GetNumSystems(ref iNumSystems)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
             }
@@ -343,12 +343,12 @@ namespace ELSARO
             for (uint i = 0; i < iNumSystems; i++)
             {
                 global::System.IntPtr pSys = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_GetSystem(i, ref pSys)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_GetSystem(i, ref pSys)) != Result.SUCCESS)
                 {
 
-                    // Error -1004 is tolerated here, so pSys may still be zero when it is added to
-                    // the handle list below.
-                    if (iReturn != -1004)
+                    // RESOURCE_IN_USE is tolerated here, so pSys may still be zero when it is added
+                    // to the handle list below.
+                    if (iReturn != Result.RESOURCE_IN_USE)
                     {//busy is ok...
                         ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                     }
@@ -360,7 +360,7 @@ namespace ELSARO
             foreach (var pSystem in pHandleList)
             {
                 ulong iSize = 0;
-                if ((iReturn = ELSARO_System_GetID(pSystem, null, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_System_GetID(pSystem, null, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -368,7 +368,7 @@ namespace ELSARO
                 // Same two-step pattern: query the id length first, then fetch the id into a
                 // buffer of that capacity.
                 StringBuilder sId = new StringBuilder((int)iSize);
-                if ((iReturn = ELSARO_System_GetID(pSystem, sId, ref iSize)) != (int)Result.SUCCESS)
+                if ((iReturn = ELSARO_System_GetID(pSystem, sId, ref iSize)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
                 }
@@ -415,14 +415,14 @@ namespace ELSARO
         {
             int iReturn = 0;
             ulong iSize = 0;
-            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), null, ref iSize)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), null, ref iSize)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); 
             }
 
             StringBuilder sId = new StringBuilder((int)iSize);
 
-            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), sId, ref iSize)) != (int)Result.SUCCESS)
+            if ((iReturn = ELSARO_System_GetID(system.getInternalPtr(), sId, ref iSize)) != Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); 
             }

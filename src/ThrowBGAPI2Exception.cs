@@ -14,40 +14,40 @@ namespace ELSARO
             // Codes without a case fall through to the base IException after the switch.
             switch(errorcode)
             {
-                case (int)ELSARO.Result.ERROR:
+                case ELSARO.Result.ERROR:
                     throw new ErrorException(description, funcname);
 
-                case (int)ELSARO.Result.NOT_INITIALIZED:
+                case ELSARO.Result.NOT_INITIALIZED:
                     throw new NotInitializedException(description, funcname);
 
-                case (int)ELSARO.Result.NOT_IMPLEMENTED:
+                case ELSARO.Result.NOT_IMPLEMENTED:
                     throw new ELSARO.Exceptions.NotImplementedException(description, funcname);
 
-                case (int)ELSARO.Result.RESOURCE_IN_USE:
+                case ELSARO.Result.RESOURCE_IN_USE:
                     throw new ResourceInUseException(description, funcname);
 
-                case (int)ELSARO.Result.ACCESS_DENIED:
+                case ELSARO.Result.ACCESS_DENIED:
                     throw new AccessDeniedException(description, funcname);
 
-                case (int)ELSARO.Result.INVALID_HANDLE:
+                case ELSARO.Result.INVALID_HANDLE:
                     throw new InvalidHandleException(description, funcname);
 
-                case (int)ELSARO.Result.NO_DATA:
+                case ELSARO.Result.NO_DATA:
                     throw new NoDataException(description, funcname);
 
-                case (int)ELSARO.Result.INVALID_PARAMETER:
+                case ELSARO.Result.INVALID_PARAMETER:
                     throw new InvalidParameterException(description, funcname);
 
-                case (int)ELSARO.Result.ABORT:
+                case ELSARO.Result.ABORT:
                     throw new AbortException(description, funcname);
 
-                case (int)ELSARO.Result.INVALID_BUFFER:
+                case ELSARO.Result.INVALID_BUFFER:
                     throw new InvalidBufferException(description, funcname);
 
-                case (int)ELSARO.Result.NOT_AVAILABLE:
+                case ELSARO.Result.NOT_AVAILABLE:
                     throw new NotAvailableException(description, funcname);
 
-                case (int)ELSARO.Result.LOWLEVEL_ERROR:
+                case ELSARO.Result.LOWLEVEL_ERROR:
                     throw new LowLevelException(description, funcname);
             }
 

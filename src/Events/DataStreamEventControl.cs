@@ -37,9 +37,9 @@ namespace ELSARO.Events
         {
 
             // An EventMode cast from an undefined integer is rejected before any state changes.
-            if (Enum.IsDefined(typeof(EventMode), eventMode) == false) ThrowBGAPI2Exception.start(-1009, "The input EventMode is out of range.", MethodInfo.GetCurrentMethod().ToString());
+            if (Enum.IsDefined(typeof(EventMode), eventMode) == false) ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "The input EventMode is out of range.", MethodInfo.GetCurrentMethod().ToString());
 
-            if (mIsOpen == false) ThrowBGAPI2Exception.start(-1002, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
+            if (mIsOpen == false) ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
 
             if (EventMode != eventMode)
             {
@@ -80,7 +80,7 @@ namespace ELSARO.Events
 
         public void UnregisterNewBufferEvent()
         {
-            if (mIsOpen == false) ThrowBGAPI2Exception.start(-1002, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
+            if (mIsOpen == false) ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
 
             // Stopping the worker also clears every NewBufferEvent subscriber.
             if (EventMode == EventMode.EVENT_HANDLER)
@@ -111,15 +111,15 @@ namespace ELSARO.Events
 
             int iRetVal = DataStreamEventControl.ELSARO_DataStream_GetFilledBuffer(mBgapiBaseObj, ref pHandle, iTimeout);
 
-            // -1011 is treated as no buffer within the timeout rather than as an error; pHandle
+            // TIMEOUT is treated as no buffer within the timeout rather than as an error; pHandle
             // stays zero and null is returned.
-            if ((iRetVal != 0) && (iRetVal != -1011))
+            if ((iRetVal != 0) && (iRetVal != Result.TIMEOUT))
                 ThrowBGAPI2Exception.start(iRetVal, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
 
             if (pHandle == pNull) return null;
 
             // The native handle is mapped back to its managed Buffer by a linear search over the
-            // stream's buffer list; a handle not found there raises -1001.
+            // stream's buffer list; a handle not found there raises ERROR.
             foreach (KeyValuePair<string, Buffer> entry in mDataStream.BufferList)
             {
                 if (entry.Value.getInternalPtr() == pHandle)
@@ -127,7 +127,7 @@ namespace ELSARO.Events
                     return entry.Value;
                 }
             }
-            ThrowBGAPI2Exception.start(-1001, "No object found, that matches the given index.", MethodInfo.GetCurrentMethod().ToString());
+            ThrowBGAPI2Exception.start(Result.ERROR, "No object found, that matches the given index.", MethodInfo.GetCurrentMethod().ToString());
             return null;
 
         }
@@ -137,7 +137,7 @@ namespace ELSARO.Events
         */
         public void RegisterNewBufferEventHandler(DataStreamEventControl.NewBufferEventHandler pEventHandler)
         {
-            if (pEventHandler == null) ThrowBGAPI2Exception.start(-1009, "Invalid EventHandler argument passed", MethodInfo.GetCurrentMethod().ToString());
+            if (pEventHandler == null) ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Invalid EventHandler argument passed", MethodInfo.GetCurrentMethod().ToString());
             NewBufferEvent += pEventHandler;
         }
 

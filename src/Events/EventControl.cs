@@ -61,7 +61,7 @@ namespace ELSARO.Events
         {
             int iRetVal = 0;
 
-            if (mIsOpen == false) ThrowBGAPI2Exception.start(-1002, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
+            if (mIsOpen == false) ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
 
             iRetVal = EventControl.ELSARO_Device_SetDeviceEventMode(mBgapiBaseObj, (uint)eventMode);
 
@@ -78,7 +78,7 @@ namespace ELSARO.Events
         {
             int iRetVal = 0;
 
-            if (mIsOpen == false) ThrowBGAPI2Exception.start(-1002, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
+            if (mIsOpen == false) ThrowBGAPI2Exception.start(Result.NOT_INITIALIZED, "The event interface is not initialized. Possibly the object is not opened", MethodInfo.GetCurrentMethod().ToString());
 
             if ((iRetVal = EventControl.ELSARO_Device_SetDeviceEventMode(mBgapiBaseObj, 0)) != 0)
                 ThrowBGAPI2Exception.start(iRetVal, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
