@@ -936,7 +936,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferTimestamp()
 		{
-			UInt64 pTimestamp = (UInt64)0;
+			UInt64 pTimestamp = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetTimestamp(mpBuffer, ref pTimestamp)) != 0)
@@ -952,7 +952,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferHostTimestamp()
 		{
-			UInt64 pHostTimestamp = (UInt64)0;
+			UInt64 pHostTimestamp = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetHostTimestamp(mpBuffer, ref pHostTimestamp)) != 0)
@@ -1059,7 +1059,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferSizeFilled()
 		{
-			UInt64 pSizeFilled = (UInt64)0;
+			UInt64 pSizeFilled = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetSizeFilled(mpBuffer, ref pSizeFilled)) != 0)
@@ -1075,7 +1075,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferWidth()
 		{
-			UInt64 pWidth = (UInt64)0;
+			UInt64 pWidth = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetWidth(mpBuffer, ref pWidth)) != 0)
@@ -1091,7 +1091,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferHeight()
 		{
-			UInt64 pHeight = (UInt64)0;
+			UInt64 pHeight = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetHeight(mpBuffer, ref pHeight)) != 0)
@@ -1107,7 +1107,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferXOffset()
 		{
-			UInt64 pXOffset = (UInt64)0;
+			UInt64 pXOffset = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetXOffset(mpBuffer, ref pXOffset)) != 0)
@@ -1123,7 +1123,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferYOffset()
 		{
-			UInt64 pYOffset = (UInt64)0;
+			UInt64 pYOffset = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetYOffset(mpBuffer, ref pYOffset)) != 0)
@@ -1139,7 +1139,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferXPadding()
 		{
-			UInt64 pXPadding = (UInt64)0;
+			UInt64 pXPadding = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetXPadding(mpBuffer, ref pXPadding)) != 0)
@@ -1155,7 +1155,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferYPadding()
 		{
-			UInt64 pYPadding = (UInt64)0;
+			UInt64 pYPadding = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetYPadding(mpBuffer, ref pYPadding)) != 0)
@@ -1171,7 +1171,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferFrameID()
 		{
-			UInt64 pFrameID = (UInt64)0;
+			UInt64 pFrameID = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetFrameID(mpBuffer, ref pFrameID)) != 0)
@@ -1203,7 +1203,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferImageOffset()
 		{
-			UInt64 pImageOffset = (UInt64)0;
+			UInt64 pImageOffset = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetImageOffset(mpBuffer, ref pImageOffset)) != 0)
@@ -1219,7 +1219,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferImageLength()
 		{
-			UInt64 pImageLength = (UInt64)0;
+			UInt64 pImageLength = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetImageLength(mpBuffer, ref pImageLength)) != 0)
@@ -1279,7 +1279,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferDeliveredImageHeight()
 		{
-			UInt64 pDeliveredImageHeight = (UInt64)0;
+			UInt64 pDeliveredImageHeight = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetDeliveredImageHeight(mpBuffer, ref pDeliveredImageHeight)) != 0)
@@ -1295,7 +1295,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferDeliveredChunkPayloadsize()
 		{
-			UInt64 pDeliveredChunkPayloadsize = (UInt64)0;
+			UInt64 pDeliveredChunkPayloadsize = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetDeliveredChunkPayloadSize(mpBuffer, ref pDeliveredChunkPayloadsize)) != 0)
@@ -1327,7 +1327,7 @@ namespace ELSARO
 		/// </summary>
 		internal UInt64 GetBufferChunkLayoutID()
 		{
-			UInt64 pChunkLayoutID = (UInt64)0;
+			UInt64 pChunkLayoutID = 0;
 
 			int res = 0;
 			if ((res = ELSARO_Buffer_GetChunkLayoutID(mpBuffer, ref pChunkLayoutID)) != 0)

@@ -87,7 +87,7 @@ namespace ELSARO
             {
                 // The message is taken from the library's last error, read right after the failed
                 // call.
-                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return new Node(pNewNode);
         }
@@ -103,7 +103,7 @@ namespace ELSARO
             retVal = ELSARO_DataStream_GetNodeTree(mpDataStream, ref pNewNodeMap);
             if (retVal != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return new NodeMap(pNewNodeMap);
         }
@@ -119,7 +119,7 @@ namespace ELSARO
             retVal = ELSARO_DataStream_GetNodeList(mpDataStream, ref pNewNodeMap);
             if (retVal != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start((int)retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
+                ThrowBGAPI2Exception.start(retVal, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
             return new NodeMap(pNewNodeMap);
         }

@@ -548,7 +548,7 @@ namespace ELSARO
                 // A device event is unregistered only when EventMode is above UNREGISTERED. Any
                 // exception of the ELSARO.Exceptions.IException type is swallowed, so a failed
                 // unregistration never keeps the device from being closed.
-                if (((int)EventMode) > (int)ELSARO.Events.EventMode.UNREGISTERED)
+                if (EventMode > ELSARO.Events.EventMode.UNREGISTERED)
                     UnregisterDeviceEvent();
                 
             }
@@ -699,8 +699,8 @@ namespace ELSARO
             // The whole managed array goes into unmanaged memory, and its length is also the
             // number of bytes handed to the device, so a write always covers exactly
             // arrayBytes.Length bytes starting at address.
-            IntPtr buffer = Marshal.AllocHGlobal((int)(arrayBytes.Length));
-            Marshal.Copy(arrayBytes, 0, buffer, (int)(arrayBytes.Length));            
+            IntPtr buffer = Marshal.AllocHGlobal(arrayBytes.Length);
+            Marshal.Copy(arrayBytes, 0, buffer, arrayBytes.Length);            
             int result = ELSARO_Device_WriteMemory(mpDevice, address, (ulong)arrayBytes.Length, buffer);            
             // As in ReadMemory, the buffer is freed before a non-zero result is turned into an
             // exception, so a failed write does not leak it.

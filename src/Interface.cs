@@ -56,9 +56,8 @@ namespace ELSARO
             // failure there does not stop the interface from closing.
             try
             {
-                // Compares the enum values as unsigned numbers, so any mode ordered after
-                // UNREGISTERED counts as registered.
-                if ((UInt32)this.EventMode > (UInt32)ELSARO.Events.EventMode.UNREGISTERED)
+                // Any mode ordered after UNREGISTERED counts as registered.
+                if (this.EventMode > ELSARO.Events.EventMode.UNREGISTERED)
                 {
                     UnregisterPnPEvent();
                 }
