@@ -235,8 +235,7 @@ namespace ELSARO
 			int res = 0;
 			// A zero pointer is passed as the native user pointer; the managed user object is kept
 			// only in mUserObj. The optimized_size argument is never read.
-			IntPtr buffer = new global::System.IntPtr(0);
-			if ((res = ELSARO_CreateBufferWithOptimizedSize(ref mpBuffer, buffer)) != 0)
+			if ((res = ELSARO_CreateBufferWithOptimizedSize(ref mpBuffer, IntPtr.Zero)) != 0)
 			{
 				//the constructor could not be built
 				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
@@ -269,8 +268,7 @@ namespace ELSARO
 			// As with the optimized-size constructor, the native private pointer is passed as zero
 			// and the user object stays on the managed side. The caller's memory must stay valid
 			// for as long as the native buffer uses it.
-			IntPtr buffer = new global::System.IntPtr(0);
-			if ((res = ELSARO_CreateBufferWithExternalMemory(ref mpBuffer, pUserBuffer, iSize, buffer)) != 0)
+			if ((res = ELSARO_CreateBufferWithExternalMemory(ref mpBuffer, pUserBuffer, iSize, IntPtr.Zero)) != 0)
 			{
 				//the constructor could not be built
 				ThrowBGAPI2Exception.start(res, Global.getInstance().GetLastError(), global::System.Reflection.MethodBase.GetCurrentMethod().ToString());
@@ -770,7 +768,6 @@ namespace ELSARO
 		/// </summary>
 		internal void AnnounceBuffer(string buf_id)
 		{
-			IntPtr pUser = new global::System.IntPtr(0);
 			int res = 0;
 
 			// A missing parent stream is treated as a failure. In that case the short-circuit

@@ -282,8 +282,7 @@ namespace ELSARO
 
         internal ulong GetPayloadSize()
         {
-            ulong LSize;
-            LSize = 0;
+            ulong LSize = 0;
             int hr = 0;
             if ((hr = ELSARO_DataStream_GetPayloadSize(mpDataStream, ref LSize)) != Result.SUCCESS)
             {
@@ -294,8 +293,7 @@ namespace ELSARO
 
         internal bool GetIsGrabbing()
         {
-            bool lFlag;
-            lFlag = false;
+            bool lFlag = false;
             int hr = 0;
             if ((hr = ELSARO_DataStream_GetIsGrabbing(mpDataStream, ref lFlag)) != Result.SUCCESS)
             {
@@ -306,8 +304,7 @@ namespace ELSARO
 
         internal bool GetDefinesPayloadSize()
         {
-            bool lFlag;
-            lFlag = false;
+            bool lFlag = false;
             int hr = 0;
             if ((hr = ELSARO_DataStream_GetDefinesPayloadSize(mpDataStream, ref lFlag)) != Result.SUCCESS)
             {

@@ -91,7 +91,7 @@ namespace ELSARO
             // from the device, so mpDevice must be set.
             if ((iReturn = ELSARO_Device_GetNumDataStreams(mpDevice.getInternalPtr(), ref iNumDataStreams)) != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
 
             for (uint i = 0; i < iNumDataStreams; i++)
@@ -100,7 +100,7 @@ namespace ELSARO
                 global::System.IntPtr pDevice = new global::System.IntPtr(0);
                 if ((iReturn = ELSARO_Device_GetDataStream(mpDevice.getInternalPtr(), i, ref pDevice)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 pHandleList.Add(pDevice);
@@ -111,13 +111,13 @@ namespace ELSARO
                 ulong iSize = 0;
                 if ((iReturn = ELSARO_DataStream_GetID(pStream, null, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
                 if ((iReturn = ELSARO_DataStream_GetID(pStream, sId, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 string sDataStreamId = sId.ToString();

@@ -95,14 +95,14 @@ namespace ELSARO
             // unless that interface is open.
             if ((iReturn = ELSARO_Interface_UpdateDeviceList(mpInterface.getInternalPtr(), ref pbChanged, iTimeout)) != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
 
 
             uint iNumDevices = 0;
             if ((iReturn = ELSARO_Interface_GetNumDevices(mpInterface.getInternalPtr(), ref iNumDevices)) != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
 
             for (uint i = 0; i < iNumDevices; i++)
@@ -110,7 +110,7 @@ namespace ELSARO
                 global::System.IntPtr pDevice = new global::System.IntPtr(0);
                 if ((iReturn = ELSARO_Interface_GetDevice(mpInterface.getInternalPtr(), i, ref pDevice)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 pHandleList.Add(pDevice);
@@ -121,13 +121,13 @@ namespace ELSARO
                 ulong iSize = 0;
                 if ((iReturn = ELSARO_Device_GetID(pdev, null, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
                 if ((iReturn = ELSARO_Device_GetID(pdev, sId, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 string sDeviceId = sId.ToString();

@@ -188,7 +188,6 @@ mpInternalEvent = mem;
 /// </summary>
 internal void releasePnPEvent()
 {
-IntPtr mem = new IntPtr(0);
 Int32 bgapi2Error = 0;
 if (0 != (bgapi2Error = ELSARO_ReleasePnPEvent(mpInternalEvent)))
 {

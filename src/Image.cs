@@ -314,9 +314,7 @@ namespace ELSARO
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
-            NodeMap node = new NodeMap(node_map);
-
-            return node;
+            return new NodeMap(node_map);
         }
 
         internal NodeMap GetNodeList()
@@ -339,9 +337,7 @@ namespace ELSARO
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
 
-            NodeMap node = new NodeMap(node_map);
-
-            return node;
+            return new NodeMap(node_map);
 
         }
 

@@ -42,7 +42,6 @@ namespace ELSARO
         /// Guards Dispose so the native handle is released only once.
         /// </summary>
         bool isDisposed = false;
-        private static Object sync = new Object();
 
         [DllImport("elsaro_genicam.dll")]
         private static extern int ELSARO_CreateImageProcessor

@@ -96,13 +96,13 @@ namespace ELSARO
             // NullReferenceException.
             if ((iReturn = ELSARO_System_UpdateInterfaceList(mpSystem.getInternalPtr(), ref pbChanged, iTimeout)) != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
 
             uint iNumIfaces = 0;
             if ((iReturn = ELSARO_System_GetNumInterfaces(mpSystem.getInternalPtr(), ref iNumIfaces)) != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
 
             for (uint i = 0; i < iNumIfaces; i++)
@@ -110,7 +110,7 @@ namespace ELSARO
                 global::System.IntPtr pIface = new global::System.IntPtr(0);
                 if ((iReturn = ELSARO_System_GetInterface(mpSystem.getInternalPtr(), i, ref pIface)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 pHandleList.Add(pIface);
@@ -121,13 +121,13 @@ namespace ELSARO
                 ulong iSize = 0;
                 if ((iReturn = ELSARO_Interface_GetID(pInterface, null, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 StringBuilder sId = new StringBuilder((int)iSize);
                 if ((iReturn = ELSARO_Interface_GetID(pInterface, sId, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 string sInterfaceId = sId.ToString();

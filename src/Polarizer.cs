@@ -179,8 +179,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
 
         /// <summary>
@@ -193,8 +191,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
 
         public void EnableInterpolation(bool interpolate)
@@ -204,8 +200,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
 
         /// <summary>
@@ -218,8 +212,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
 
 
@@ -233,8 +225,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
         /// <summary>
         /// Fills the caller's Image with the requested view. A null image throws
@@ -247,8 +237,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
 
         /// <summary>
@@ -261,8 +249,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
 
 
@@ -317,8 +303,6 @@ namespace ELSARO
             {
                 ThrowBGAPI2Exception.start(nBGAPIError, Global.getInstance().GetLastError(), global::System.Reflection.MethodInfo.GetCurrentMethod().ToString());
             }
-
-            return;
         }
 
 

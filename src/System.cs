@@ -148,7 +148,6 @@ namespace ELSARO
 		/// </summary>
 		public void							Open()
 		{
-			IntPtr pSystem = new IntPtr(0);	
 			int iRetVal;
 			if((iRetVal = ELSARO_System_Open(mpSystem)) != Result.SUCCESS)
 			{
@@ -176,7 +175,6 @@ namespace ELSARO
 			// the reopened system.
 			this.myInterfaceList.Clear();
 
-			IntPtr pSystem = new IntPtr(0);	
 			int iRetVal;
 			// If the native close fails the exception leaves IsOpen true and the cached node maps
 			// in place.

@@ -278,7 +278,7 @@ namespace ELSARO
             
             if ((iReturn != Result.SUCCESS))
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
 
             StringBuilder sEnv = new StringBuilder((int)iSize);
@@ -304,7 +304,7 @@ namespace ELSARO
             StringBuilder sEnv = new StringBuilder(env);
             if ((iReturn = ELSARO_SetEnv(sEnv)) != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
         }
 
@@ -322,7 +322,7 @@ namespace ELSARO
             {
                 if ((iReturn = ELSARO_UpdateSystemList()) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
             }
             else
@@ -330,14 +330,14 @@ namespace ELSARO
                 StringBuilder lpath = new StringBuilder(producer_path_);
                 if ((iReturn = ELSARO_UpdateSystemListFromPath(lpath)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
             }
 
             uint iNumSystems = 0;
             if ((iReturn = ELSARO_GetNumSystems(ref iNumSystems)) != Result.SUCCESS)
             {
-                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
             }
 
             for (uint i = 0; i < iNumSystems; i++)
@@ -350,7 +350,7 @@ namespace ELSARO
                     // to the handle list below.
                     if (iReturn != Result.RESOURCE_IN_USE)
                     {//busy is ok...
-                        ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                        ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                     }
 
                 }
@@ -362,7 +362,7 @@ namespace ELSARO
                 ulong iSize = 0;
                 if ((iReturn = ELSARO_System_GetID(pSystem, null, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 // Same two-step pattern: query the id length first, then fetch the id into a
@@ -370,7 +370,7 @@ namespace ELSARO
                 StringBuilder sId = new StringBuilder((int)iSize);
                 if ((iReturn = ELSARO_System_GetID(pSystem, sId, ref iSize)) != Result.SUCCESS)
                 {
-                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString()); ;
+                    ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
                 string sSystemId = sId.ToString();

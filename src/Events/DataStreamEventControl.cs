@@ -107,7 +107,6 @@ namespace ELSARO.Events
         public Buffer GetFilledBuffer(ulong iTimeout)
         {
             IntPtr pHandle = new IntPtr(0);
-            IntPtr pNull = new IntPtr(0);
 
             int iRetVal = DataStreamEventControl.ELSARO_DataStream_GetFilledBuffer(mBgapiBaseObj, ref pHandle, iTimeout);
 
@@ -116,7 +115,7 @@ namespace ELSARO.Events
             if ((iRetVal != 0) && (iRetVal != Result.TIMEOUT))
                 ThrowBGAPI2Exception.start(iRetVal, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
 
-            if (pHandle == pNull) return null;
+            if (pHandle == IntPtr.Zero) return null;
 
             // The native handle is mapped back to its managed Buffer by a linear search over the
             // stream's buffer list; a handle not found there raises ERROR.
@@ -155,7 +154,7 @@ namespace ELSARO.Events
             bIsWorking = true;
             bWasStarted = true;
 
-            Buffer pBuffer = new Buffer();
+            Buffer pBuffer = null;
             do
             {
                 try
