@@ -35,11 +35,11 @@ namespace ELSARO
 
 		#region BGAPIScriptsBinding
 		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_DataStream_AnnounceBuffer(global::System.IntPtr pSream, global::System.IntPtr pBuffer);
+		private static extern int ELSARO_DataStream_AnnounceBuffer(global::System.IntPtr pStream, global::System.IntPtr pBuffer);
 
 
 		[global::System.Runtime.InteropServices.DllImport("elsaro_genicam.dll")]
-		private static extern int ELSARO_DataStream_QueueBuffer(global::System.IntPtr pSream, global::System.IntPtr phBuffer);
+		private static extern int ELSARO_DataStream_QueueBuffer(global::System.IntPtr pStream, global::System.IntPtr phBuffer);
 		#endregion
 
 		#region BGAPIScriptsBinding
@@ -161,7 +161,6 @@ namespace ELSARO
 		/** internal used parent datastream instance that created the buffer**/
 		internal DataStream mpDataStream;
 
-		// a.a)
 		/// <summary>
 		/// <para>Class constructor of the Buffer Base object</para>
 		/// <para>see ELSARO::Buffer constructor in the SDK manual.</para>
@@ -190,7 +189,6 @@ namespace ELSARO
 			mBgapiBaseObj = mpBuffer;
 		}
 
-		// b.)
 		/// <summary>
 		/// <para>Class constructor of the Buffer Base object</para>
 		/// <para>This constructor stores a user specified object, that can be accquired calling the getUserObject()
@@ -215,7 +213,6 @@ namespace ELSARO
 		}
 
 
-		// c.)
 		/// <summary>
 		/// <para>Class constructor of the parameter-specific EventControl C++ object.</para>
 		/// <para>The .net Buffer is a wrapper class of the ELSARO::Buffer C++ object</para>
@@ -248,7 +245,6 @@ namespace ELSARO
 
 
 
-		// d.)
 		/// <summary>
 		/// <para>Class constructor of the parameter-specific EventControl C++ object.</para>
 		/// <para>The .net Buffer is a wrapper class of the ELSARO::Buffer C++ object</para>
@@ -279,7 +275,6 @@ namespace ELSARO
 			mBgapiBaseObj = mpBuffer;
 		}
 
-		// e.a)
 		/// <summary>
 		/// <para>Class destructor of the Buffer Base object</para>
 		/// <para>see ELSARO::Buffer destructor in the SDK manual.</para>
@@ -306,7 +301,6 @@ namespace ELSARO
 			Dispose(true);
 		}
 
-		// 1)
 
 		/// <summary>
 		/// <para>Queues the buffer in the input stack of the data stream module.</para>

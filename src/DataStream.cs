@@ -131,13 +131,13 @@ namespace ELSARO
         private static extern int ELSARO_DataStream_Close(global::System.IntPtr pDataStream);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetNode(global::System.IntPtr pSream, StringBuilder name, ref global::System.IntPtr ppCurNode);
+        private static extern int ELSARO_DataStream_GetNode(global::System.IntPtr pStream, StringBuilder name, ref global::System.IntPtr ppCurNode);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetNodeTree(global::System.IntPtr pSream, ref global::System.IntPtr ppNodeMap);
+        private static extern int ELSARO_DataStream_GetNodeTree(global::System.IntPtr pStream, ref global::System.IntPtr ppNodeMap);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetNodeList(global::System.IntPtr pSream, ref global::System.IntPtr ppNodeMap);
+        private static extern int ELSARO_DataStream_GetNodeList(global::System.IntPtr pStream, ref global::System.IntPtr ppNodeMap);
 
         [DllImport("elsaro_genicam.dll")]
         private static extern int ELSARO_DataStream_RegisterFeatureChangedEvent(global::System.IntPtr pStream, ref global::System.IntPtr pphEvent);
@@ -152,7 +152,7 @@ namespace ELSARO
         private static extern int ELSARO_DataStream_GetIsGrabbing(global::System.IntPtr pStream, ref bool pIsGrabbing);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetDefinesPayloadSize(global::System.IntPtr pStream, ref bool pDefiniesPayloadSize);
+        private static extern int ELSARO_DataStream_GetDefinesPayloadSize(global::System.IntPtr pStream, ref bool pDefinesPayloadSize);
 
         [DllImport("elsaro_genicam.dll")]
         private static extern int ELSARO_DataStream_GetTLType(global::System.IntPtr pStream, StringBuilder pTLType, ref ulong piStringLength);

@@ -36,7 +36,7 @@ namespace ELSARO
         /// <param name="sIDeviceID">An ID should be returned by this function.</param>
         /// <param name="piStringLength">Length of the p i string.</param>
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_DataStream_GetID(global::System.IntPtr pStream, StringBuilder sIDeviceID, ref ulong piStringLength);
+        private static extern int ELSARO_DataStream_GetID(global::System.IntPtr pStream, StringBuilder sDataStreamID, ref ulong piStringLength);
 
         /*
         * Generic list...
@@ -96,14 +96,13 @@ namespace ELSARO
 
             for (uint i = 0; i < iNumDataStreams; i++)
             {
-                // Despite its name, this variable holds a datastream handle.
-                global::System.IntPtr pDevice = new global::System.IntPtr(0);
-                if ((iReturn = ELSARO_Device_GetDataStream(mpDevice.getInternalPtr(), i, ref pDevice)) != Result.SUCCESS)
+                global::System.IntPtr pDataStream = new global::System.IntPtr(0);
+                if ((iReturn = ELSARO_Device_GetDataStream(mpDevice.getInternalPtr(), i, ref pDataStream)) != Result.SUCCESS)
                 {
                     ThrowBGAPI2Exception.start(iReturn, Global.getInstance().GetLastError(), MethodBase.GetCurrentMethod().ToString());
                 }
 
-                pHandleList.Add(pDevice);
+                pHandleList.Add(pDataStream);
             }
 
             foreach (var pStream in pHandleList)

@@ -196,19 +196,19 @@ ThrowBGAPI2Exception.start(bgapi2Error, Global.getInstance().GetLastError(), Met
 }
 
 [DllImport("elsaro_genicam.dll")]
-private static extern Int32 ELSARO_CreatePnPEvent(ref IntPtr pDeviceEvent);
+private static extern Int32 ELSARO_CreatePnPEvent(ref IntPtr pPnPEvent);
 
 [DllImport("elsaro_genicam.dll")]
-private static extern Int32 ELSARO_ReleasePnPEvent(IntPtr pDeviceEvent);
+private static extern Int32 ELSARO_ReleasePnPEvent(IntPtr pPnPEvent);
 
 [DllImport("elsaro_genicam.dll")]
-private static extern Int32 ELSARO_PnPEvent_GetSerialNumber(IntPtr pDeviceEvent, StringBuilder pSerialNumber, ref UInt64 piStringLength);
+private static extern Int32 ELSARO_PnPEvent_GetSerialNumber(IntPtr pPnPEvent, StringBuilder pSerialNumber, ref UInt64 piStringLength);
 
 [DllImport("elsaro_genicam.dll")]
-private static extern Int32 ELSARO_PnPEvent_GetPnPType(IntPtr pDeviceEvent, ref UInt64 pipnptype);
+private static extern Int32 ELSARO_PnPEvent_GetPnPType(IntPtr pPnPEvent, ref UInt64 pipnptype);
 
 [DllImport("elsaro_genicam.dll")]
-private static extern Int32 ELSARO_PnPEvent_GetID(IntPtr pDeviceEvent, StringBuilder pId, ref UInt64 piStringLength);
+private static extern Int32 ELSARO_PnPEvent_GetID(IntPtr pPnPEvent, StringBuilder pId, ref UInt64 piStringLength);
 
 
 } // class PnPEvent
@@ -523,7 +523,7 @@ private static extern Int32 ELSARO_Interface_GetPnPEvent(IntPtr pBaseModule, Int
 private static extern Int32 ELSARO_Interface_CancelGetPnPEvent(IntPtr pInterface);
 
 [DllImport("elsaro_genicam.dll")]
-private static extern Int32 ELSARO_Interface_SetPnPEventMode(IntPtr pDevice, UInt32 eventMode);
+private static extern Int32 ELSARO_Interface_SetPnPEventMode(IntPtr pInterface, UInt32 eventMode);
 
 
 } // class InterfaceEventControl

@@ -58,10 +58,10 @@ namespace ELSARO
         private static extern int ELSARO_Image_GetBuffer(IntPtr pImage, ref IntPtr ppBuffer);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_Image_GetNodeTree(IntPtr pSystem, ref IntPtr ppNodeMap);
+        private static extern int ELSARO_Image_GetNodeTree(IntPtr pImage, ref IntPtr ppNodeMap);
 
         [DllImport("elsaro_genicam.dll")]
-        private static extern int ELSARO_Image_GetNodeList(IntPtr pSystem, ref IntPtr ppNodeMap);
+        private static extern int ELSARO_Image_GetNodeList(IntPtr pImage, ref IntPtr ppNodeMap);
 
         #endregion
 

@@ -61,10 +61,10 @@ namespace ELSARO
             (IntPtr pImgProc, UInt32 width, UInt32 height, StringBuilder pixelformat, IntPtr pBuffer, UInt64 uBufferSize, ref IntPtr ppImage);
         [DllImport("elsaro_genicam.dll")]
         static extern int ELSARO_ImageProcessor_GetNodeTree
-            (IntPtr pSystem, ref IntPtr ppNodeMap);
+            (IntPtr pImgProc, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll")]
         static extern int ELSARO_ImageProcessor_GetNodeList
-            (IntPtr pSystem, ref IntPtr ppNodeMap);
+            (IntPtr pImgProc, ref IntPtr ppNodeMap);
         [DllImport("elsaro_genicam.dll")]
         static extern int ELSARO_ImageProcessor_CreateTransformedImage
             (IntPtr pImgProc, IntPtr pImage, StringBuilder pixelformat, ref IntPtr ppImage);
@@ -157,10 +157,10 @@ namespace ELSARO
         public ELSARO.Image CreateImage(UInt32 width, UInt32 height, String pixelformat, IntPtr pBuffer, UInt64 uBufferSize)
         {
             IntPtr pImage = new IntPtr(0);
-            StringBuilder sfeatureName = new StringBuilder(pixelformat);
+            StringBuilder sPixelformat = new StringBuilder(pixelformat);
             int ret = 0;
 
-            if ((ret = ELSARO_ImageProcessor_CreateImage(mpImageProcessor, width, height, sfeatureName, pBuffer, uBufferSize, ref pImage)) != ELSARO.Result.SUCCESS)
+            if ((ret = ELSARO_ImageProcessor_CreateImage(mpImageProcessor, width, height, sPixelformat, pBuffer, uBufferSize, ref pImage)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());
             }
@@ -178,13 +178,13 @@ namespace ELSARO
         public ELSARO.Image CreateTransformedImage(Image imageSource, String dstPixelformat)
         {
             IntPtr pImage = new IntPtr(0);
-            StringBuilder sfeatureName = new StringBuilder(dstPixelformat);
+            StringBuilder sPixelformat = new StringBuilder(dstPixelformat);
             int ret = 0;
 
             if ((ret = ELSARO_ImageProcessor_CreateTransformedImage(
                 mpImageProcessor, 
                 imageSource.getInternalPtr(),
-                sfeatureName, 
+                sPixelformat, 
                 ref pImage)) != ELSARO.Result.SUCCESS)
             {
                 ThrowBGAPI2Exception.start(ret, Global.getInstance().GetLastError(), MethodInfo.GetCurrentMethod().ToString());

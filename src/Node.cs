@@ -660,9 +660,7 @@ namespace ELSARO
 				switch (this.Interface)
 					{
 					case "IRegister":
-						// Address dispatches to getAddress, not GetLength, so the two register
-						// properties stay distinct.
-						return (Node.SmartValue)getAddress();
+						return (Node.SmartValue)GetAddress();
 					default:
 						ThrowBGAPI2Exception.start(Result.INVALID_PARAMETER, "Node has invalid Interface. Valid Interface is IRegister.", "ELSARO.Node.Address.get");
 						return null;
@@ -965,7 +963,7 @@ namespace ELSARO
 			return iLength;
 			}
 
-		internal Int64 getAddress()
+		internal Int64 GetAddress()
 			{
 			int iRetVal = 0;
 			Int64 iAddress = 0;
